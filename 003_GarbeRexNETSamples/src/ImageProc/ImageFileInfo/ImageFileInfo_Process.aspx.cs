@@ -1,0 +1,83 @@
+using System;
+using System.Drawing;
+using System.Web;
+using System.Web.SessionState;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+
+using GarbeRex.NET;
+
+namespace GarbeRexNETSamples.ImageProc.ImageFileInfo
+{
+	public class ImageFileInfo_Process : System.Web.UI.Page
+	{
+
+		private void Page_Load(object sender, System.EventArgs e)
+		{
+			using(FileUpload fileUpload = new FileUpload())
+			{
+				// ImageProcessing : 
+				// SetSourceFile(ImagePath)를 이용하여 사용자의 
+				// 이미지 파일이 실제 이미지타입과 일치하지 않으면 False 값 반환
+
+				//ImageProcessing 생성
+				GarbeRex.NET.ImageProc ImageProcessing = new GarbeRex.NET.ImageProc();
+
+				if (ImageProcessing.SetSourceFile(fileUpload.TempFilePath))
+				{
+					Response.Write("<b>Upload successfully !!</b><br><br>");
+
+					Response.Write("<b>Image File Information</b><br>");
+					Response.Write("PixelFormat :" + ImageProcessing.PixelFormat + "<br>");
+					Response.Write("ImageWidth :" + ImageProcessing.ImageWidth + "<br>");
+					Response.Write("ImageHeight :" + ImageProcessing.ImageHeight + "<br>");
+					Response.Write("HorizontalResolution :" + ImageProcessing.HorizontalResolution + "dpi<br>");
+					Response.Write("VerticalResolution  :" + ImageProcessing.VerticalResolution + "dpi<br>");
+					Response.Write("MDDocumentName :" + ImageProcessing.MDDocumentName + "<br>");
+					Response.Write("MDImageDescription :" + ImageProcessing.MDImageDescription + "<br>");
+					Response.Write("MDEquipMake :" + ImageProcessing.MDEquipMake + "<br>");
+					Response.Write("MDEquipModel :" + ImageProcessing.MDEquipModel + "<br>");
+					Response.Write("MDSoftwareUsed :" + ImageProcessing.MDSoftwareUsed + "<br>");
+					Response.Write("MDDateTime :" + ImageProcessing.MDDateTime + "<br>");
+					Response.Write("MDArtist :" + ImageProcessing.MDArtist + "<br>");
+					Response.Write("MDExifShutterSpeed :" + ImageProcessing.MDExifShutterSpeed + "<br>");
+					Response.Write("MDExifExposureTime :" + ImageProcessing.MDExifExposureTime + "<br>");
+					Response.Write("MDExifFNumber :" + ImageProcessing.MDExifFNumber + "<br><br>");
+
+					string saveName = fileUpload.Save();
+					Response.Write("<b>File Upload Information</b><br>");
+					Response.Write("Original Path (Client) :" + fileUpload.FilePath + "<br>");
+					Response.Write("Uploaded Path (Server) :" + saveName + "<br>");//server path
+					Response.Write("File Length :" + fileUpload.FileLength + " byte(s)<br>");
+					Response.Write("File MimeType :" + fileUpload.MimeType + "<br>");
+				}
+				else
+				{
+					Response.Write("<b>Image File Mismatch!!</b><br><br>");
+					Response.Write(fileUpload.FileName + ": Image File Type is mismatch");
+				}
+			}
+		}
+
+		#region Web Form 디자이너에서 생성한 코드
+		override protected void OnInit(EventArgs e)
+		{
+			//
+			// CODEGEN: 이 호출은 ASP.NET Web Form 디자이너에 필요합니다.
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		/// 디자이너 지원에 필요한 메서드입니다.
+		/// 이 메서드의 내용을 코드 편집기로 수정하지 마십시오.
+		/// </summary>
+		private void InitializeComponent()
+		{    
+			this.Load += new System.EventHandler(this.Page_Load);
+		}
+		#endregion
+	}
+}

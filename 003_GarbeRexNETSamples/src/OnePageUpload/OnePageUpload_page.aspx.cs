@@ -1,0 +1,52 @@
+using System;
+using System.ComponentModel;
+using System.Web;
+using System.Web.SessionState;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+
+using GarbeRex.NET;
+
+namespace GarbeRexNETSamples.OnePageUpload
+{
+	public class OnePageUpload : System.Web.UI.Page
+	{
+		private void Page_Load(object sender, System.EventArgs e)
+		{
+            if (Request.QueryString["ProgressID"] != null)
+			{
+                using (FileUpload fileupload = new FileUpload())
+                {
+                    string fullfilename = fileupload.Save();
+                    Response.Write("<b>Upload successfully !!</b><br><br>");
+                    Response.Write("LastSavedFileName(Server) :" + Server.HtmlEncode(fileupload.LastSavedFileName) + "<br>");
+                    Response.Write("Original Path (Client) :" + Server.HtmlEncode(fileupload.FilePath) + "<br>");
+                    Response.Write("Uploaded Path (Server) :" + Server.HtmlEncode(fullfilename) + "<br>");
+                    Response.Write("File Length :" + fileupload.FileLength + " byte(s)<br>");
+                    Response.Write("File MimeType : </td><td>" + Server.HtmlEncode(fileupload.MimeType));
+                }
+			}
+		}
+
+		#region Web Form Designer generated code
+		override protected void OnInit(EventArgs e)
+		{
+			//
+			// CODEGEN: This call is required by the ASP.NET Web Form Designer.
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{    
+			this.Load += new System.EventHandler(this.Page_Load);
+		}
+		#endregion
+	}
+}

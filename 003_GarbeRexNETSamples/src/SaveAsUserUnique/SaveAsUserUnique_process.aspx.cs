@@ -1,0 +1,56 @@
+using System;
+using System.ComponentModel;
+using System.Web;
+using System.Web.SessionState;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+
+using GarbeRex.NET;
+
+namespace GarbeRexNETSamples.SaveAsUserUnique {
+	public class SaveAsUserUnique_process : System.Web.UI.Page
+	{
+		private void Page_Load(object sender, System.EventArgs e)
+		{
+            using (FileUpload fileupload = new FileUpload())
+            {
+                //use the SaveAs(Path,false) to avoid the timestamp filename and save 
+                //file as C:\Temp\NewFilename.jpg
+                string extension = fileupload.FileExtension;
+                if (extension != null && extension.IndexOfAny(new char[] { '\\', '/', ':' }) >= 0)
+                {
+                    throw new HttpException(400, "Invalid file extension.");
+                }
+                string path = @"C:\Temp\NewFilename." + extension;
+                string fullfilename = fileupload.SaveAs(path, false);
+                Response.Write("<b>Upload successfully !!</b><br><br>");
+                Response.Write("LastSavedFileName(Server) :" + Server.HtmlEncode(fileupload.LastSavedFileName) + "<br>");
+                Response.Write("Original Path (Client) :" + Server.HtmlEncode(fileupload.FilePath) + "<br>");
+                Response.Write("Uploaded Path (Server) :" + Server.HtmlEncode(fullfilename) + "<br>");
+                Response.Write("File Length :" + fileupload.FileLength + " byte(s)<br>");
+                Response.Write("File MimeType : </td><td>" + Server.HtmlEncode(fileupload.MimeType));
+            }
+		}
+
+		#region Web Form Designer generated code
+		override protected void OnInit(EventArgs e)
+		{
+			//
+			// CODEGEN: This call is required by the ASP.NET Web Form Designer.
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{    
+			this.Load += new System.EventHandler(this.Page_Load);
+		}
+		#endregion
+	}
+}
