@@ -1,4 +1,5 @@
 using System;
+using System.Data.Common;
 using System.IO;
 using System.Web;
 
@@ -282,6 +283,65 @@ namespace GarbeRex.NET
                         HttpContext.Current.Request,
                         HttpContext.Current.Response,
                         stream,
+                        fileName,
+                        option.IsInline,
+                        option.MimeType
+                    );
+            }
+            catch (GarbeRexException)
+            {
+                throw;
+            }
+            catch (Exception ex)
+            {
+                throw new GarbeRexException("[DEXTNET.FileDownload.Download]", ex);
+            }
+        }
+
+        /// <summary>
+        /// Downloads a column of the current row of a data reader.
+        /// </summary>
+        /// <param name="reader">The data reader positioned on the row to send.</param>
+        /// <param name="columnIndex">The index of the column that holds the bytes.</param>
+        /// <param name="fileName">The name of the file to store on the client side.</param>
+        public void Download(DbDataReader reader, int columnIndex, string fileName)
+        {
+            this.Download(reader, columnIndex, fileName, new DownloadOption());
+        }
+
+        /// <summary>
+        /// Downloads a column of the current row of a data reader.
+        /// </summary>
+        /// <param name="reader">The data reader positioned on the row to send.</param>
+        /// <param name="columnIndex">The index of the column that holds the bytes.</param>
+        /// <param name="fileName">The name of the file to store on the client side.</param>
+        /// <param name="option">Download environment setting information.</param>
+        public void Download(DbDataReader reader, int columnIndex, string fileName, DownloadOption option)
+        {
+            if (reader == null)
+            {
+                throw new GarbeRexException("[DEXTNET.FileDownload.Download] The reader parameter is null.");
+            }
+            else if (string.IsNullOrWhiteSpace(fileName))
+            {
+                throw new GarbeRexException("[DEXTNET.FileDownload.Download] The fileName is null or empty.");
+            }
+            else if (option == null)
+            {
+                throw new GarbeRexException("[DEXTNET.FileDownload.Download] The option parameter is null.");
+            }
+            else if (string.IsNullOrWhiteSpace(option.MimeType))
+            {
+                throw new GarbeRexException("[DEXTNET.FileDownload.Download] The mime type is null or empty.");
+            }
+
+            try
+            {
+                ResourceDownloader.Download(
+                        HttpContext.Current.Request,
+                        HttpContext.Current.Response,
+                        reader,
+                        columnIndex,
                         fileName,
                         option.IsInline,
                         option.MimeType

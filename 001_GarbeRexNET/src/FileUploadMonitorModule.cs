@@ -393,8 +393,8 @@ namespace GarbeRex.NET
                     ExtensionActionType action = parseResult.Extension.Action;
                     switch (action)
                     {
-                        case ExtensionActionType.SaveMetaData:
-                        case ExtensionActionType.Continuation:
+                        case ExtensionActionType.Preparing:
+                        case ExtensionActionType.Attaching:
                             // save metadata and request for continuing upload
                             ExtensionInfo.SerializeToMetaFile(parseResult.Extension);
                             // make response.

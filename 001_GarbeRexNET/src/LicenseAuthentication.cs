@@ -13,7 +13,7 @@ namespace GarbeRex.NET
     {
         public static void Authenticate(HttpContext context)
         {
-            if (LicenseState.Result == LicenseResultType.Undefined ||
+            if (LicenseState.Result == LicenseResultType.NotYet ||
                 LicenseState.Result == LicenseResultType.Fail ||
                 LicenseState.Result == LicenseResultType.Expired ||
                 LicenseState.Result == LicenseResultType.ExpiredCloud)

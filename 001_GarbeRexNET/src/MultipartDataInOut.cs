@@ -32,7 +32,7 @@ namespace GarbeRex.NET
         {
             get
             {
-                return this.WorkerRequest.HasEntityBody();
+                return this.WorkerRequest.HasEntityBody() || this.TotalLength > 0;
             }
         }
 
@@ -56,11 +56,20 @@ namespace GarbeRex.NET
             BoundaryEnd = env.CharEncoding.GetBytes("--" + boundary + "--\r\n");
             TotalLength = WorkerRequest.GetTotalEntityBodyLength();
             PreloadedLength = WorkerRequest.GetPreloadedEntityBodyLength();
+            // Hosts that report no lengths (Mono's) still give the Content-Length header and the
+            // preloaded body.
+            if (TotalLength == 0)
+            {
+                long contentLength = 0;
+                long.TryParse(WorkerRequest.GetKnownRequestHeader(HttpWorkerRequest.HeaderContentLength), out contentLength);
+                TotalLength = contentLength;
+            }
             // The preloaded part of the body is served first, and only after it runs out is the
             // worker request read directly.
-            if (PreloadedLength > 0)
+            CachePreloaded = WorkerRequest.GetPreloadedEntityBody();
+            if (PreloadedLength == 0 && CachePreloaded != null)
             {
-                CachePreloaded = WorkerRequest.GetPreloadedEntityBody();
+                PreloadedLength = CachePreloaded.Length;
             }
             PreloadedIndex = 0;
             // RemainedLength starts at the whole body length and goes down by each chunk moved

@@ -19,18 +19,18 @@ namespace GarbeRex.NET
         #region AUTO GENERATED PROPERTIES
 
         private HttpContext Context { get; set; }
-        private BRARETIAEnvironment Environment { get; set; }
+        private DXTEnvironment Environment { get; set; }
 
         #endregion
 
         #region CONSTRUCTORS
 
-        public MultipartProcessor(BRARETIAEnvironment environment)
+        public MultipartProcessor(DXTEnvironment environment)
             : this(HttpContext.Current, environment)
         {            
         }
 
-        public MultipartProcessor(HttpContext context, BRARETIAEnvironment environment)
+        public MultipartProcessor(HttpContext context, DXTEnvironment environment)
             : base(context)
         {
             this.Context = context;         
@@ -531,7 +531,7 @@ namespace GarbeRex.NET
                 return;
             }
             //==== FILE SIGNATURE CHECK ============================================
-            if (this.Environment.MethodFileSignatureChecking == FileSignatureMethod.Ignore)
+            if (this.Environment.MethodFileSignatureChecking == FileSignatureMethod.NoChecking)
             {
                 return;
             }
@@ -836,6 +836,16 @@ namespace GarbeRex.NET
                     req.GetType().GetField("_wr", flags).SetValue(req, braretiaWr);
                     req.GetType().GetField("_contentLength", flags).SetValue(req, (int)len);
                     GARTEFENUtil.LogLine(string.Format("MemoryStream length = {0}", (int)len));
+
+                    break;
+                }
+                #endregion
+                #region WHEN MONO (ALL ITS WORKER REQUESTS DERIVE FROM SIMPLEWORKERREQUEST)
+                else if (string.Compare(type.FullName, "System.Web.Hosting.SimpleWorkerRequest", StringComparison.InvariantCultureIgnoreCase) == 0)
+                {
+                    GarbeRexWorkerRequest braretiaWr = new GarbeRexWorkerRequest(wr, entity);
+                    req.GetType().GetField("worker_request", flags).SetValue(req, braretiaWr);
+                    req.GetType().GetField("content_length", flags).SetValue(req, (int)len);
 
                     break;
                 }

@@ -48,7 +48,7 @@ namespace GarbeRex.NET.Filter
             this.filename = (upInfo.Current as IFileManagement).FileName;
             // Path.GetExtension includes the leading dot, so permitted entries must be written
             // with the dot, for example ".jpg".
-            this.status = this.AvailableExtension(this.names, allowEmtpyExt, Path.GetExtension(filename)) ? FilterActionStatus.Normal : FilterActionStatus.Filtered;
+            this.status = this.AvailableExtension(this.names, allowEmtpyExt, Path.GetExtension(filename)) ? FilterActionStatus.NoAction : FilterActionStatus.Filtered;
 
             // In extension attaching mode a blocked file fails at once, whatever the configured
             // action.
@@ -64,10 +64,10 @@ namespace GarbeRex.NET.Filter
             {
                 switch (this.action)
                 {
-                    case FilterAction.Abort:
+                    case FilterAction.Error:
                         throw new GarbeRexFilterException("[DEXTNET.Filter.FileExtensionNameFilter.Write] The extension name of file(" + filename + ") is unallowable");
 
-                    // With any action other than Abort, the bytes of a filtered file are silently
+                    // With any action other than Error, the bytes of a filtered file are silently
                     // dropped, and FileSize reports 0.
                     default:
                         break;

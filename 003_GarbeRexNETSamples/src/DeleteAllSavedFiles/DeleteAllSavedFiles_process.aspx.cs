@@ -14,11 +14,11 @@ namespace GarbeRexNETSamples.DeleteAllSavedFiles
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			FileUpload fileUpload = new FileUpload();
+			GarbeRex.NET.FileUpload fileUpload = new GarbeRex.NET.FileUpload();
 			
 			try 
 			{		
-				string saveName = fileUpload.Save();
+				string saveName = fileUpload.GetSingleFileElement().Save();
 				Response.Write("<b>Upload successfully !!</b><br><br>");
 				throw new Exception ("Error Test!!! Don't worry!! It's simmulation");
 
@@ -26,7 +26,7 @@ namespace GarbeRexNETSamples.DeleteAllSavedFiles
 			
 			catch(Exception errMsg)
 			{
-				fileUpload.DeleteAllSavedFiles();
+				foreach (FileElement file in fileUpload.Collection.FileElements) GARTEFENUtil.TryToDeleteFile(file.LastSavedFilePath);
 				Response.Write(errMsg.Message);
 			}
 		}

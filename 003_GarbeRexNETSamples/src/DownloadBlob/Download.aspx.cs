@@ -44,7 +44,7 @@ namespace GarbeRexNETSamples.DownloadBlob
 
 				using(FileDownload fileDownload = new FileDownload())				
 				{
-					fileDownload.DownloadBlob(myDataReader, 2, strFileName, nFileSize, true);
+					fileDownload.Download(myDataReader, 2, strFileName);
 				}
 
 			}

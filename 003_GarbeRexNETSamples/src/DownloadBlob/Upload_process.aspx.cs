@@ -16,11 +16,11 @@ namespace GarbeRexNETSamples.DownloadBlob
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			using(FileUpload fileUpload = new FileUpload())
+			using(GarbeRex.NET.FileUpload fileUpload = new GarbeRex.NET.FileUpload())
 			{
 				System.Data.OleDb.OleDbConnection			objOleDbConnection;								
 				// Connection 개체를 선언
-				if(fileUpload.FileName != "")
+				if(fileUpload.GetSingleFileElement().FileName != "")
 				{
 					// Database Oleconnection 경로 입력공간.
 					string strDBConn = @"Provider=Microsoft.Jet.OLEDB.4.0;Password="""";User ID=Admin;Data Source=C:\Program Files\Pridano\GarbeRex.NET Professional\NET1\Samples\GARBEREX.mdb";
@@ -41,9 +41,9 @@ namespace GarbeRexNETSamples.DownloadBlob
 					System.Data.DataSet objDataSet = new System.Data.DataSet ();// 새로금 DataSet을 초기화 
 					objSQLCommand.Fill(objDataSet);// DataAdapter에 명령을 채운다
 					System.Data.DataRow objDataRow = objDataSet.Tables[0].NewRow();// 테이블에 데이터로우(한줄)를 채운다.
-					objDataRow[0] = fileUpload.FileName;
-					objDataRow[1] = fileUpload.FileLength; 
-					objDataRow[2] = fileUpload.SaveAsBlob();
+					objDataRow[0] = fileUpload.GetSingleFileElement().FileName;
+					objDataRow[1] = fileUpload.GetSingleFileElement().FileLength; 
+					objDataRow[2] = System.IO.File.ReadAllBytes(fileUpload.GetSingleFileElement().TempFilePath);
 					objDataSet.Tables[0].Rows.Add(objDataRow);// 데이터를 채운다.
 					// 업데이트된 데이터셋을 데이터베이스로 다시 반영하여 저장된다.
 					objSQLCommand.Update(objDataSet);// 데이터셋의 내용을 데이터베이스에 저장한다
@@ -56,10 +56,10 @@ namespace GarbeRexNETSamples.DownloadBlob
 					newobjSQLCommand.Fill(newobjDataSet);// 데이터어댑터 명령을 채운다
 					string strFileid = newobjDataSet.Tables[0].Rows[0][0].ToString();//고유번호
 					Response.Write("<b>Upload successfully !!</b><br><br>");
-					Response.Write("Original Path (Client) : " + fileUpload.FilePath + "<br>");
+					Response.Write("Original Path (Client) : " + fileUpload.GetSingleFileElement().FullName + "<br>");
 					Response.Write("Uploaded Path (Server) : Database<br>");
-					Response.Write("File Length : " + fileUpload.FileLength + " byte(s)<br>");
-					Response.Write("File MimeType : " + fileUpload.MimeType + "<br>");
+					Response.Write("File Length : " + fileUpload.GetSingleFileElement().FileLength + " byte(s)<br>");
+					Response.Write("File MimeType : " + fileUpload.GetSingleFileElement().MimeType + "<br>");
 					Response.Write("<b><a href='DownloadBlob.aspx?fileid=" + strFileid +"'>DOWNLOAD DATA!!</a></b>");
 					objOleDbConnection.Close();				
 					// Connection 닫음 

@@ -18,7 +18,7 @@ namespace GarbeRexNETSamples.DownloadVirtual
 
 			using(FileDownload fileDownload = new FileDownload())
 			{
-				fileDownload.Download(strFilePath, strFileName, true, true);
+				fileDownload.Download(strFilePath, strFileName);
 			}
 		}
 

@@ -14,17 +14,17 @@ namespace GarbeRexNETSamples.DownloadVirtual
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			using(FileUpload fileUpload = new FileUpload())
+			using(GarbeRex.NET.FileUpload fileUpload = new GarbeRex.NET.FileUpload())
 			{
-				string saveName = fileUpload.SaveVirtual("../DATA/");
+				string saveName = fileUpload.GetSingleFileElement().Save("../DATA/");
 				Response.Write("<b>Upload successfully !!</b><br><br>");
 
-				Response.Write("LastSavedFileName(Server) :" + fileUpload.LastSavedFileName + "<br>");
-				Response.Write("Original Path (Client) :" + fileUpload.FilePath + "<br>");
+				Response.Write("LastSavedFileName(Server) :" + fileUpload.GetSingleFileElement().LastSavedFileName + "<br>");
+				Response.Write("Original Path (Client) :" + fileUpload.GetSingleFileElement().FullName + "<br>");
 				Response.Write("Uploaded Path (Server) :" + saveName + "<br>");//server path
-				Response.Write("File Length :" + fileUpload.FileLength + " byte(s)<br>");
-				Response.Write("File MimeType : </td><td>" + fileUpload.MimeType + "<br><br>");
-				Response.Write("<b><a href='download.aspx?filepath=" + Server.UrlEncode(saveName) + "&filename=" + Server.UrlEncode(fileUpload.FileName) +"'>DOWNLOAD DATA!!</a></b>");
+				Response.Write("File Length :" + fileUpload.GetSingleFileElement().FileLength + " byte(s)<br>");
+				Response.Write("File MimeType : </td><td>" + fileUpload.GetSingleFileElement().MimeType + "<br><br>");
+				Response.Write("<b><a href='download.aspx?filepath=" + Server.UrlEncode(saveName) + "&filename=" + Server.UrlEncode(fileUpload.GetSingleFileElement().FileName) +"'>DOWNLOAD DATA!!</a></b>");
 			}
 		}
 

@@ -13,11 +13,11 @@ namespace GarbeRexNETSamples.LimitSize {
 	{
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-            using (FileUpload fileupload = new FileUpload())
+            using (GarbeRex.NET.FileUpload fileupload = new GarbeRex.NET.FileUpload())
             {
                 //limit file size to 1MB
-                fileupload.MaxFileLength = 1 * 1024 * 1024;
-                if (fileupload.FileLength > fileupload.MaxFileLength)
+                long maxFileLength = 1 * 1024 * 1024;
+                if (fileupload.GetSingleFileElement().FileLength > maxFileLength)
                 {
                     Response.Write("<b>Upload Aborted !!</b><br><br>");
                     Response.Write("Sorry !! File size is too large.!!<br><br>");
@@ -29,13 +29,13 @@ namespace GarbeRexNETSamples.LimitSize {
                     //FileUpload will rename your upload file to unique filename 
                     //with a timestamp and save to your temp directory
                     //ex: c:\temp\20040517151555_0Sample.jpg
-                    string fullfilename = fileupload.Save();
+                    string fullfilename = fileupload.GetSingleFileElement().Save();
                     Response.Write("<b>Upload successfully !!</b><br><br>");
-                    Response.Write("LastSavedFileName(Server) :" + Server.HtmlEncode(fileupload.LastSavedFileName) + "<br>");
-                    Response.Write("Original Path (Client) :" + Server.HtmlEncode(fileupload.FilePath) + "<br>");
+                    Response.Write("LastSavedFileName(Server) :" + Server.HtmlEncode(fileupload.GetSingleFileElement().LastSavedFileName) + "<br>");
+                    Response.Write("Original Path (Client) :" + Server.HtmlEncode(fileupload.GetSingleFileElement().FullName) + "<br>");
                     Response.Write("Uploaded Path (Server) :" + Server.HtmlEncode(fullfilename) + "<br>");
-                    Response.Write("File Length :" + fileupload.FileLength + " byte(s)<br>");
-                    Response.Write("File MimeType : </td><td>" + Server.HtmlEncode(fileupload.MimeType));
+                    Response.Write("File Length :" + fileupload.GetSingleFileElement().FileLength + " byte(s)<br>");
+                    Response.Write("File MimeType : </td><td>" + Server.HtmlEncode(fileupload.GetSingleFileElement().MimeType));
                 }
             }
 		}

@@ -13,22 +13,22 @@ namespace GarbeRexNETSamples.LimitTimeout {
 	{
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-            using (FileUpload fileupload = new FileUpload())
+            using (GarbeRex.NET.FileUpload fileupload = new GarbeRex.NET.FileUpload())
             {
                 //set upload timeout to 1200 seconds (20 minutes)
-                fileupload.UploadTimeout = 1200;
+                Server.ScriptTimeout = 1200;
                 //Use Save Method to save the upload file
                 //FileUpload will rename your upload file to unique filename 
                 //with a timestamp and save to your temp directory
                 //ex: c:\temp\20040517151555_0Sample.jpg
-                string fullfilename = fileupload.Save();
+                string fullfilename = fileupload.GetSingleFileElement().Save();
 
                 Response.Write("<b>Upload successfully !!</b><br><br>");
-                Response.Write("LastSavedFileName(Server) :" + Server.HtmlEncode(fileupload.LastSavedFileName) + "<br>");
-                Response.Write("Original Path (Client) :" + Server.HtmlEncode(fileupload.FilePath) + "<br>");
+                Response.Write("LastSavedFileName(Server) :" + Server.HtmlEncode(fileupload.GetSingleFileElement().LastSavedFileName) + "<br>");
+                Response.Write("Original Path (Client) :" + Server.HtmlEncode(fileupload.GetSingleFileElement().FullName) + "<br>");
                 Response.Write("Uploaded Path (Server) :" + Server.HtmlEncode(fullfilename) + "<br>");
-                Response.Write("File Length :" + fileupload.FileLength + " byte(s)<br>");
-                Response.Write("File MimeType : </td><td>" + Server.HtmlEncode(fileupload.MimeType));
+                Response.Write("File Length :" + fileupload.GetSingleFileElement().FileLength + " byte(s)<br>");
+                Response.Write("File MimeType : </td><td>" + Server.HtmlEncode(fileupload.GetSingleFileElement().MimeType));
             }
 		}
 

@@ -16,15 +16,15 @@ namespace GarbeRexNETSamples.OnePageUpload
 		{
             if (Request.QueryString["ProgressID"] != null)
 			{
-                using (FileUpload fileupload = new FileUpload())
+                using (GarbeRex.NET.FileUpload fileupload = new GarbeRex.NET.FileUpload())
                 {
-                    string fullfilename = fileupload.Save();
+                    string fullfilename = fileupload.GetSingleFileElement().Save();
                     Response.Write("<b>Upload successfully !!</b><br><br>");
-                    Response.Write("LastSavedFileName(Server) :" + Server.HtmlEncode(fileupload.LastSavedFileName) + "<br>");
-                    Response.Write("Original Path (Client) :" + Server.HtmlEncode(fileupload.FilePath) + "<br>");
+                    Response.Write("LastSavedFileName(Server) :" + Server.HtmlEncode(fileupload.GetSingleFileElement().LastSavedFileName) + "<br>");
+                    Response.Write("Original Path (Client) :" + Server.HtmlEncode(fileupload.GetSingleFileElement().FullName) + "<br>");
                     Response.Write("Uploaded Path (Server) :" + Server.HtmlEncode(fullfilename) + "<br>");
-                    Response.Write("File Length :" + fileupload.FileLength + " byte(s)<br>");
-                    Response.Write("File MimeType : </td><td>" + Server.HtmlEncode(fileupload.MimeType));
+                    Response.Write("File Length :" + fileupload.GetSingleFileElement().FileLength + " byte(s)<br>");
+                    Response.Write("File MimeType : </td><td>" + Server.HtmlEncode(fileupload.GetSingleFileElement().MimeType));
                 }
 			}
 		}

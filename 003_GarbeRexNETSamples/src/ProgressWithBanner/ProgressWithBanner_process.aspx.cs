@@ -14,15 +14,15 @@ namespace GarbeRexNETSamples.ProgressWithBanner
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			using(FileUpload fileUpload = new FileUpload())
+			using(GarbeRex.NET.FileUpload fileUpload = new GarbeRex.NET.FileUpload())
 			{
-				string saveName = fileUpload.Save();
+				string saveName = fileUpload.GetSingleFileElement().Save();
 				Response.Write("<b>Upload successfully !!</b><br><br>");
-				Response.Write("LastSavedFileName(Server) :" + fileUpload.LastSavedFileName + "<br>");
-				Response.Write("Original Path (Client) :" + fileUpload.FilePath + "<br>");
+				Response.Write("LastSavedFileName(Server) :" + fileUpload.GetSingleFileElement().LastSavedFileName + "<br>");
+				Response.Write("Original Path (Client) :" + fileUpload.GetSingleFileElement().FullName + "<br>");
 				Response.Write("Uploaded Path (Server) :" + saveName + "<br>");
-				Response.Write("File Length :" + fileUpload.FileLength + " byte(s)<br>");
-				Response.Write("File MimeType : </td><td>" + fileUpload.MimeType );
+				Response.Write("File Length :" + fileUpload.GetSingleFileElement().FileLength + " byte(s)<br>");
+				Response.Write("File MimeType : </td><td>" + fileUpload.GetSingleFileElement().MimeType );
 			}
 		}
 

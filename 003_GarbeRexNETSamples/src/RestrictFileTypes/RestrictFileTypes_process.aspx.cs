@@ -14,23 +14,23 @@ namespace GarbeRexNETSamples.RestrictFileTypes {
 	{
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-            using (FileUpload fileupload = new FileUpload())
+            using (GarbeRex.NET.FileUpload fileupload = new GarbeRex.NET.FileUpload())
             {
                 //limit upload image file to *.JPG and *.GIF only
-                string mimetype = fileupload["file1"].MimeType;
+                string mimetype = fileupload.GetFileElement("file1").MimeType;
 
                 if ((mimetype == "image/pjpeg") || (mimetype == "image/jpeg") || (mimetype == "image/gif"))
                 {
-                    string fullfilename = fileupload.Save();
+                    string fullfilename = fileupload.GetSingleFileElement().Save();
                     Response.Write("<b>Upload successfully !!</b><br><br>");
-                    Response.Write("LastSavedFileName(Server) :" + Server.HtmlEncode(fileupload.LastSavedFileName) + "<br>");
-                    Response.Write("Original Path (Client) :" + Server.HtmlEncode(fileupload.FilePath) + "<br>");
+                    Response.Write("LastSavedFileName(Server) :" + Server.HtmlEncode(fileupload.GetSingleFileElement().LastSavedFileName) + "<br>");
+                    Response.Write("Original Path (Client) :" + Server.HtmlEncode(fileupload.GetSingleFileElement().FullName) + "<br>");
                     Response.Write("Uploaded Path (Server) :" + Server.HtmlEncode(fullfilename) + "<br>");
-                    Response.Write("File Length :" + fileupload.FileLength + " byte(s)<br>");
-                    Response.Write("File MimeType : </td><td>" + Server.HtmlEncode(fileupload.MimeType) + "<br>");
-                    Response.Write("<b>Image Format : </b>" + fileupload.ImageFormat + "<br>");
-                    Response.Write("<b>Image Width : </b>" + fileupload.ImageWidth + "<br>");
-                    Response.Write("<b>Image Height : </b>" + fileupload.ImageHeight);
+                    Response.Write("File Length :" + fileupload.GetSingleFileElement().FileLength + " byte(s)<br>");
+                    Response.Write("File MimeType : </td><td>" + Server.HtmlEncode(fileupload.GetSingleFileElement().MimeType) + "<br>");
+                    Response.Write("<b>Image Format : </b>" + fileupload.GetSingleFileElement().ImageFormat + "<br>");
+                    Response.Write("<b>Image Width : </b>" + fileupload.GetSingleFileElement().ImageWidth + "<br>");
+                    Response.Write("<b>Image Height : </b>" + fileupload.GetSingleFileElement().ImageHeight);
                 }
                 else
                 {

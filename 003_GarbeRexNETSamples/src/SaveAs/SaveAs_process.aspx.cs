@@ -12,22 +12,22 @@ namespace GarbeRexNETSamples.SaveAs {
 	public class SaveAs_process : System.Web.UI.Page
 	{
 		private void Page_Load(object sender, System.EventArgs e) {
-            using (FileUpload fileupload = new FileUpload())
+            using (GarbeRex.NET.FileUpload fileupload = new GarbeRex.NET.FileUpload())
             {
                 //save file as C:\Temp\NewFilename.jpg
-                string extension = fileupload.FileExtension;
+                string extension = fileupload.GetSingleFileElement().FileExtension;
                 if (extension != null && extension.IndexOfAny(new char[] { '\\', '/', ':' }) >= 0)
                 {
                     throw new HttpException(400, "Invalid file extension.");
                 }
-                string path = @"C:\Temp\NewFilename." + extension;
-                string fullfilename = fileupload.SaveAs(path);
+                string path = @"C:\Temp\NewFilename" + extension;
+                string fullfilename = fileupload.GetSingleFileElement().SaveAs(path);
                 Response.Write("<b>Upload successfully !!</b><br><br>");
-                Response.Write("LastSavedFileName(Server) :" + Server.HtmlEncode(fileupload.LastSavedFileName) + "<br>");
-                Response.Write("Original Path (Client) :" + Server.HtmlEncode(fileupload.FilePath) + "<br>");
+                Response.Write("LastSavedFileName(Server) :" + Server.HtmlEncode(fileupload.GetSingleFileElement().LastSavedFileName) + "<br>");
+                Response.Write("Original Path (Client) :" + Server.HtmlEncode(fileupload.GetSingleFileElement().FullName) + "<br>");
                 Response.Write("Uploaded Path (Server) :" + Server.HtmlEncode(fullfilename) + "<br>");
-                Response.Write("File Length :" + fileupload.FileLength + " byte(s)<br>");
-                Response.Write("File MimeType : </td><td>" + Server.HtmlEncode(fileupload.MimeType));
+                Response.Write("File Length :" + fileupload.GetSingleFileElement().FileLength + " byte(s)<br>");
+                Response.Write("File MimeType : </td><td>" + Server.HtmlEncode(fileupload.GetSingleFileElement().MimeType));
             }
 		}
 

@@ -13,16 +13,16 @@ namespace GarbeRexNETSamples.SaveAsUnique {
 	{
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			using (FileUpload fileupload = new FileUpload())
+			using (GarbeRex.NET.FileUpload fileupload = new GarbeRex.NET.FileUpload())
 			{
 				//use the Save(false) to avoid the timestamp filename and save to your temp directory
-				string fullfilename = fileupload.Save(false);
+				string fullfilename = fileupload.GetSingleFileElement().Save(new FileSaveOption(false));
 				Response.Write("<b>Upload successfully !!</b><br><br>");
-				Response.Write("LastSavedFileName(Server) :"+Server.HtmlEncode(fileupload.LastSavedFileName)+"<br>");
-				Response.Write("Original Path (Client) :"+Server.HtmlEncode(fileupload.FilePath)+"<br>");
+				Response.Write("LastSavedFileName(Server) :"+Server.HtmlEncode(fileupload.GetSingleFileElement().LastSavedFileName)+"<br>");
+				Response.Write("Original Path (Client) :"+Server.HtmlEncode(fileupload.GetSingleFileElement().FullName)+"<br>");
 				Response.Write("Uploaded Path (Server) :"+Server.HtmlEncode(fullfilename)+"<br>");
-				Response.Write("File Length :"+fileupload.FileLength+" byte(s)<br>");
-				Response.Write("File MimeType : </td><td>"+Server.HtmlEncode(fileupload.MimeType));
+				Response.Write("File Length :"+fileupload.GetSingleFileElement().FileLength+" byte(s)<br>");
+				Response.Write("File MimeType : </td><td>"+Server.HtmlEncode(fileupload.GetSingleFileElement().MimeType));
 			}
 		}
 

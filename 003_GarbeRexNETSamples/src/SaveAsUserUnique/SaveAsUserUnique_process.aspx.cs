@@ -13,23 +13,23 @@ namespace GarbeRexNETSamples.SaveAsUserUnique {
 	{
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-            using (FileUpload fileupload = new FileUpload())
+            using (GarbeRex.NET.FileUpload fileupload = new GarbeRex.NET.FileUpload())
             {
                 //use the SaveAs(Path,false) to avoid the timestamp filename and save 
                 //file as C:\Temp\NewFilename.jpg
-                string extension = fileupload.FileExtension;
+                string extension = fileupload.GetSingleFileElement().FileExtension;
                 if (extension != null && extension.IndexOfAny(new char[] { '\\', '/', ':' }) >= 0)
                 {
                     throw new HttpException(400, "Invalid file extension.");
                 }
-                string path = @"C:\Temp\NewFilename." + extension;
-                string fullfilename = fileupload.SaveAs(path, false);
+                string path = @"C:\Temp\NewFilename" + extension;
+                string fullfilename = fileupload.GetSingleFileElement().SaveAs(path, new FileSaveOption(false));
                 Response.Write("<b>Upload successfully !!</b><br><br>");
-                Response.Write("LastSavedFileName(Server) :" + Server.HtmlEncode(fileupload.LastSavedFileName) + "<br>");
-                Response.Write("Original Path (Client) :" + Server.HtmlEncode(fileupload.FilePath) + "<br>");
+                Response.Write("LastSavedFileName(Server) :" + Server.HtmlEncode(fileupload.GetSingleFileElement().LastSavedFileName) + "<br>");
+                Response.Write("Original Path (Client) :" + Server.HtmlEncode(fileupload.GetSingleFileElement().FullName) + "<br>");
                 Response.Write("Uploaded Path (Server) :" + Server.HtmlEncode(fullfilename) + "<br>");
-                Response.Write("File Length :" + fileupload.FileLength + " byte(s)<br>");
-                Response.Write("File MimeType : </td><td>" + Server.HtmlEncode(fileupload.MimeType));
+                Response.Write("File Length :" + fileupload.GetSingleFileElement().FileLength + " byte(s)<br>");
+                Response.Write("File MimeType : </td><td>" + Server.HtmlEncode(fileupload.GetSingleFileElement().MimeType));
             }
 		}
 

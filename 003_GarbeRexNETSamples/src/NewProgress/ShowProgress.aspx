@@ -1,0 +1,8 @@
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="GarbeRexNETSamples.NewProgress.ShowProgress" %>
+<html>
+<body>
+Transfer: <%= TransferSize %> MB of <%= TotalSize %> MB (<%= Percent %>%)<br>
+Time elapsed: <%= TimeElapsed %> s, time left: <%= TimeLeft %> s, <%= BytesPerSec %> MB/s<br>
+Closed: <%= isUploadClosed %>
+</body>
+</html>

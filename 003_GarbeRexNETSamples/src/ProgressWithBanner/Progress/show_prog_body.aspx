@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="GarbeRexNETSamples.ProgressWithBanner.Progress.show_prog_body" %>
