@@ -41,6 +41,7 @@ namespace GarbeRexNET.Tests
             string bin = Path.Combine(dir, "bin");
             Directory.CreateDirectory(bin);
             File.Copy(typeof(SiteHost).Assembly.Location, Path.Combine(bin, Path.GetFileName(typeof(SiteHost).Assembly.Location)), true);
+            File.WriteAllText(Path.Combine(dir, "Probe.aspx"), "<%@ Page Language=\"C#\" AutoEventWireup=\"false\" Inherits=\"GarbeRexNET.Tests.ProbePage\" %>");
             if (settings != null)
             {
                 string config = Path.Combine(dir, "web.config");
@@ -116,6 +117,18 @@ namespace GarbeRexNET.Tests
             while (!File.Exists(Path.Combine(dir, "GarbeRexNET.slnx")))
                 dir = Path.GetDirectoryName(dir);
             return dir;
+        }
+    }
+
+    /// <summary>
+    /// Probe.aspx?probe=Name answers with what the static method Probes.Name returns, run in the
+    /// site's request.
+    /// </summary>
+    public class ProbePage : System.Web.UI.Page
+    {
+        protected override void OnLoad(EventArgs e)
+        {
+            Response.Write(typeof(Probes).GetMethod(Request.QueryString["probe"]).Invoke(null, null));
         }
     }
 

@@ -673,7 +673,9 @@ namespace GarbeRex.NET
                 if(savepath.EndsWith("\\"))
                     throw new GarbeRexException("[DEXTNET.GARTEFENUtil.GetFileInfoFromStringPath] The path(" + path + ") does not indicate to a file.");
 
-                return new FileInfo(savepath);
+                // Windows paths (C:\Temp\x.jpg) name their folders with a backslash; on a host whose
+                // separator is a slash, Mono maps them only when opening, not when testing existence.
+                return new FileInfo(savepath.Replace('\\', Path.DirectorySeparatorChar));
             }
             catch(GarbeRexException)
             {
@@ -695,7 +697,7 @@ namespace GarbeRex.NET
         {
             try
             {
-                return new DirectoryInfo(IsWebSubPath(path) ? HttpContext.Current.Server.MapPath(path) : path);
+                return new DirectoryInfo((IsWebSubPath(path) ? HttpContext.Current.Server.MapPath(path) : path).Replace('\\', Path.DirectorySeparatorChar));
             }
             catch(Exception ex)
             {
