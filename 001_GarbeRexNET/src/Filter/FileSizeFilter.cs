@@ -23,7 +23,8 @@ namespace GarbeRex.NET.Filter {
         }
 
         public FilterActionStatus Status {
-            get { return status; }
+            // A file that a filter further in has filtered is reported as filtered too.
+            get { return status == FilterActionStatus.Filtered ? status : filter.Status; }
         }
         public long FileSize {
             // A filtered file reports size 0, which tells outer filters that its data was

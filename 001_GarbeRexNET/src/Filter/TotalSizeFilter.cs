@@ -29,7 +29,8 @@ namespace GarbeRex.NET.Filter {
         }
 
         public FilterActionStatus Status {
-            get { return status; }
+            // A file that a filter further in has filtered is reported as filtered too.
+            get { return status == FilterActionStatus.Filtered ? status : filter.Status; }
         }
         public long FileSize {
             get { return status == FilterActionStatus.Filtered ? 0 : filter.FileSize; }
