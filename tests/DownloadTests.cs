@@ -1,0 +1,82 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace GarbeRexNET.Tests
+{
+    public class DownloadTests
+    {
+        static readonly byte[] Content = { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 4, 5 };
+
+        /// <summary>
+        /// Uploads through the sample and answers the download link it gives.
+        /// </summary>
+        static string Upload(SiteHost site, string sample, string name)
+        {
+            Reply reply = site.Post(sample + "/Upload_process.aspx?use=gartefen", Part.File("file1", name, Content));
+            Assert.True(reply.Status == 200, reply.Text);
+            return sample + "/" + WebUtility.HtmlDecode(Regex.Match(reply.Text, "href='([^']*)'").Groups[1].Value);
+        }
+
+        [Theory]
+        [InlineData("Download")]
+        [InlineData("DownloadVirtual")]
+        public void AnUploadedFileComesBackThroughTheSample(string sample)
+        {
+            var site = SiteHost.Start();
+            string name = "report-" + Guid.NewGuid().ToString("N") + ".jpg";
+            Reply reply = site.Get(Upload(site, sample, name));
+            Assert.Equal(200, reply.Status);
+            Assert.Equal(Content, reply.Body);
+            Assert.StartsWith("attachment; filename=\"" + name + "\"", reply.Headers["Content-Disposition"]);
+            Assert.StartsWith("application/octet-stream", reply.Headers["Content-Type"]);
+        }
+
+        [Fact]
+        public void ARangeIsServedPartiallyAndHeadSendsNoBody()
+        {
+            var site = SiteHost.Start();
+            string link = Upload(site, "Download", "range-" + Guid.NewGuid().ToString("N") + ".bin");
+
+            Reply part = site.Get(link, "Range: bytes=2-5");
+            Assert.Equal(206, part.Status);
+            Assert.Equal("bytes 2-5/9", part.Headers["Content-Range"]);
+            Assert.Equal(new byte[] { 0xFF, 0xE0, 1, 2 }, part.Body);
+
+            Reply head = site.Head(link);
+            Assert.Equal(200, head.Status);
+            Assert.Equal("9", head.Headers["Content-Length"]);
+            Assert.Empty(head.Body);
+        }
+
+        [Fact]
+        public void AMissingFileFailsWithTheProductsError()
+        {
+            var site = SiteHost.Start();
+            Reply reply = site.Get("Download/download.aspx?filepath=C%3A%2FTemp%2Fno-such-file.bin&filename=x.bin");
+            Assert.Equal(500, reply.Status);
+            Assert.Contains("[DEXTNET.FileDownload.Download] The target file(", reply.Text);
+            Assert.Contains("no-such-file.bin) does not exist.", reply.Text);
+        }
+
+        [Fact]
+        public void ADataReaderColumnIsSentAsTheFile()
+        {
+            var site = SiteHost.Start();
+            Reply reply = site.Get("Probe.aspx?probe=DownloadBlob");
+            Assert.Equal(new byte[] { 9, 8, 7 }, reply.Body);
+            Assert.StartsWith("attachment; filename=\"blob.bin\"", reply.Headers["Content-Disposition"]);
+        }
+
+        [Fact]
+        public void WithoutLicenseTheDownloadIsRefused()
+        {
+            var site = SiteHost.Start(licensed: false);
+            Reply reply = site.Get("Download/download.aspx?filepath=C%3A%2FTemp%2Fx.bin&filename=x.bin");
+            Assert.Equal(500, reply.Status);
+            Assert.Contains("LICENSE STATE = Fail", reply.Text);
+        }
+    }
+}
