@@ -98,9 +98,8 @@ namespace GarbeRex.NET
         {
             // Web-relative paths are mapped through HttpContext.Current rather than the
             // constructor's context, so a current request is required even when a context was
-            // passed in. A path that names an existing file is physical: on a host whose
-            // physical paths begin with '/' it would otherwise be taken for a web path.
-            FileInfo targetFile = new FileInfo(GARTEFENUtil.IsWebSubPath(filePath) && !File.Exists(filePath) ? HttpContext.Current.Server.MapPath(filePath) : filePath);
+            // passed in.
+            FileInfo targetFile = new FileInfo(GARTEFENUtil.IsWebSubPath(filePath) ? HttpContext.Current.Server.MapPath(filePath) : filePath);
 
             this.Download(targetFile, option);
         }
@@ -131,7 +130,7 @@ namespace GarbeRex.NET
         {
             // Same resolution as the single-path overload: web-relative paths are mapped to disk,
             // anything else is used as a physical path.
-            FileInfo targetFile = new FileInfo(GARTEFENUtil.IsWebSubPath(filePath) && !File.Exists(filePath) ? HttpContext.Current.Server.MapPath(filePath) : filePath);
+            FileInfo targetFile = new FileInfo(GARTEFENUtil.IsWebSubPath(filePath) ? HttpContext.Current.Server.MapPath(filePath) : filePath);
 
             this.Download(targetFile, fileName, option);
         }

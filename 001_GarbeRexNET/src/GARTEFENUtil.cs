@@ -656,7 +656,9 @@ namespace GarbeRex.NET
         {
             if(string.IsNullOrWhiteSpace(path))
                 throw new GarbeRexException("[DEXTNET.GARTEFENUtil.IsWebSubPath] " + path + " parameter is null or empty.");
-            return path.StartsWith("/") || path.StartsWith("~/") || path.StartsWith("./") || path.StartsWith("../");
+            // A path beginning with "/" whose folder exists on disk is physical: on a host whose
+            // physical paths begin with "/" it would otherwise be taken for a web path.
+            return (path.StartsWith("/") && !Directory.Exists(Path.GetDirectoryName(path))) || path.StartsWith("~/") || path.StartsWith("./") || path.StartsWith("../");
         }
 
         /// <summary>

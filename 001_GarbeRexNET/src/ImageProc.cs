@@ -95,9 +95,9 @@ namespace GarbeRex.NET
             try
             {
                 // The image is decoded and then disposed inside the using block, so whatever
-                // GetMetadata returns must not depend on the image after this point.
-                using (FileStream fs = File.Open(source.FullName, FileMode.Open))
-                using (System.Drawing.Image img = System.Drawing.Image.FromStream(fs))
+                // GetMetadata returns must not depend on the image after this point. It is decoded
+                // by file name: libgdiplus reads the property items of a file only that way.
+                using (System.Drawing.Image img = System.Drawing.Image.FromFile(source.FullName))
                 {
                     return GetMetadata(img);
                 }
@@ -169,8 +169,7 @@ namespace GarbeRex.NET
         /// <returns>저장된 이미지의 확장자 포함 파일이름</returns>
         public static string SaveImage(Image imgSource, string targetPath, ImageSaveOption option)
         {
-            FileInfo targetFileInfo = new FileInfo((GARTEFENUtil.IsWebSubPath(targetPath))
-                ? HttpContext.Current.Server.MapPath(targetPath) : targetPath);
+            FileInfo targetFileInfo = GARTEFENUtil.GetFileInfoFromString(targetPath);
             return SaveImage(imgSource, targetFileInfo, option);
 
         }
@@ -221,8 +220,7 @@ namespace GarbeRex.NET
         {
             FileInfo srcFileInfo = new FileInfo((GARTEFENUtil.IsWebSubPath(sourcePath))
                 ? HttpContext.Current.Server.MapPath(sourcePath) : sourcePath);
-            FileInfo targetFileInfo = new FileInfo((GARTEFENUtil.IsWebSubPath(targetPath))
-                ? HttpContext.Current.Server.MapPath(targetPath) : targetPath);
+            FileInfo targetFileInfo = GARTEFENUtil.GetFileInfoFromString(targetPath);
 
             return ConvertImage(srcFileInfo, targetFileInfo, option);
         }
@@ -963,8 +961,8 @@ namespace GarbeRex.NET
             
             try
             {
-                using (FileStream fs = File.Open(source.FullName, FileMode.Open))
-                using (System.Drawing.Image img = System.Drawing.Image.FromStream(fs))
+                // Decoded by file name, so that libgdiplus reads the Orientation tag too.
+                using (System.Drawing.Image img = System.Drawing.Image.FromFile(source.FullName))
                 {
                     return Rotate(img, method);
                 }

@@ -15,50 +15,48 @@ namespace GarbeRexNETSamples.ConvertImageFormat
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			using(FileUpload fileUpload = new FileUpload())
+			using(GarbeRex.NET.FileUpload fileUpload = new GarbeRex.NET.FileUpload())
 			{
 				// ImageProcessing : 
 				// SetSourceFile(ImagePath)를 이용하여 사용자의 
 				// 이미지 파일이 실제 이미지타입과 일치하지 않으면 False 값 반환
 				
 				//ImageProcessing 생성
-				GarbeRex.NET.ImageProc ImageProcessing = new GarbeRex.NET.ImageProc();
 	
-				if (ImageProcessing.SetSourceFile(fileUpload.TempFilePath))
+				if (fileUpload.GetSingleFileElement().IsImage)
 				{
 					string strFileName;
 
-					int nPoint = fileUpload.FileName.LastIndexOf(".");
+					int nPoint = fileUpload.GetSingleFileElement().FileName.LastIndexOf(".");
 					if (nPoint > 0)
-						strFileName = fileUpload.FileName.Substring(0, nPoint);
+						strFileName = fileUpload.GetSingleFileElement().FileName.Substring(0, nPoint);
 					else
-						strFileName = fileUpload.FileName;
+						strFileName = fileUpload.GetSingleFileElement().FileName;
 
 					bool IsSavedVirtualPath = false;
 
-					string strTemp_FilePath =	fileUpload.TempFilePath;
+					string strTemp_FilePath =	fileUpload.GetSingleFileElement().TempFilePath;
 
 					//이미지포멧을 변환하여 저장합니다.
-					string strImageFormat_FilePath = ImageProcessing.ConvertIamgeFormat(
-//						원본_파일_경로, 변환후_이미지포멧(image/jpg, image/tiff, image/bmip, image/gif, image/png), 저장_파일_경로, 가상경로여부
+					string strImageFormat_FilePath = GarbeRex.NET.ImageProc.ConvertImage(
+//						원본_파일_경로, 저장_파일_경로, JPEG 85 덮어쓰지 않음
 						strTemp_FilePath, 
-						"image/jpg", 
 						fileUpload.DefaultPath + strFileName + ".jpg",
-						IsSavedVirtualPath);
+						new ImageSaveOption());
 	
-					string strSavedName = ImageProcessing.SavedFileName;
+					string strSavedName = System.IO.Path.GetFileName(strImageFormat_FilePath);
 	
 					Response.Write("<b>Upload successfully !!</b><br><br>");
-					Response.Write("Original Path (Client) :" + fileUpload.FilePath + "<br>");
+					Response.Write("Original Path (Client) :" + fileUpload.GetSingleFileElement().FullName + "<br>");
 					Response.Write("Uploaded Path (Server) :" + strImageFormat_FilePath + "<br>");//server path
-					Response.Write("File Length :" + fileUpload.FileLength + " byte(s)<br>");
-					Response.Write("File MimeType :" + fileUpload.MimeType + "<br>");
+					Response.Write("File Length :" + fileUpload.GetSingleFileElement().FileLength + " byte(s)<br>");
+					Response.Write("File MimeType :" + fileUpload.GetSingleFileElement().MimeType + "<br>");
 					Response.Write("Saved File Name :" + strSavedName);
 				}
 				else
 				{
 					Response.Write("<b>Image File Mismatch!!</b><br><br>");
-					Response.Write(fileUpload.FileName + ": Image File Type is mismatch");
+					Response.Write(fileUpload.GetSingleFileElement().FileName + ": Image File Type is mismatch");
 				}
 			}
 		}

@@ -15,46 +15,45 @@ namespace GarbeRexNETSamples.Thumbnail
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			using(FileUpload fileUpload = new FileUpload())
+			using(GarbeRex.NET.FileUpload fileUpload = new GarbeRex.NET.FileUpload())
 			{
 				// ImageProcessing : 
 				// SetSourceFile(ImagePath)를 이용하여 사용자의 
 				// 이미지 파일이 실제 이미지타입과 일치하지 않으면 False 값 반환
 				
 				//ImageProcessing 생성
-				GarbeRex.NET.ImageProc ImageProcessing = new GarbeRex.NET.ImageProc();
 	
-				if (ImageProcessing.SetSourceFile(fileUpload.TempFilePath))
+				if (fileUpload.GetSingleFileElement().IsImage)
 				{
 					string strFileName;
-					int nPoint = fileUpload.FileName.LastIndexOf(".");
+					int nPoint = fileUpload.GetSingleFileElement().FileName.LastIndexOf(".");
 					if (nPoint > 0)
-						strFileName = fileUpload.FileName.Substring(0, nPoint);
+						strFileName = fileUpload.GetSingleFileElement().FileName.Substring(0, nPoint);
 					else
-						strFileName = fileUpload.FileName;
-					int nWidth = fileUpload.ImageWidth / 10;
-					int nHeight = fileUpload.ImageHeight / 10;
+						strFileName = fileUpload.GetSingleFileElement().FileName;
+					int nWidth = fileUpload.GetSingleFileElement().ImageWidth / 10;
+					int nHeight = fileUpload.GetSingleFileElement().ImageHeight / 10;
 					bool IsSavedVirtualPath = false;
 
-					string strTemp_FilePath =	fileUpload.TempFilePath;
+					string strTemp_FilePath =	fileUpload.GetSingleFileElement().TempFilePath;
 
-					string strThumbnail_FilePath = ImageProcessing.SaveAsThumbnail(
-//						원본_파일_경로 , 저장_파일_경로, width, height, 가상경로여부
-						strTemp_FilePath, @"C:\temp\" + strFileName + ".jpg", nWidth, nHeight, IsSavedVirtualPath);
+					string strThumbnail_FilePath = GarbeRex.NET.ImageProc.SaveImage(
+//						원본_이미지 , 저장_파일_경로, JPEG
+						GarbeRex.NET.ImageProc.Resize(strTemp_FilePath, new ResizingOption(nWidth, nHeight, ImageResizeUnit.Pixel, false, true)), @"C:\temp\" + strFileName + ".jpg", new ImageSaveOption());
 	
-					string strSavedName = ImageProcessing.SavedFileName;
+					string strSavedName = System.IO.Path.GetFileName(strThumbnail_FilePath);
 	
 					Response.Write("<b>Upload successfully !!</b><br><br>");
-					Response.Write("Original Path (Client) :" + fileUpload.FilePath + "<br>");
+					Response.Write("Original Path (Client) :" + fileUpload.GetSingleFileElement().FullName + "<br>");
 					Response.Write("Uploaded Path (Server) :" + strThumbnail_FilePath + "<br>");//server path
-					Response.Write("File Length :" + fileUpload.FileLength + " byte(s)<br>");
-					Response.Write("File MimeType :" + fileUpload.MimeType + "<br>");
+					Response.Write("File Length :" + fileUpload.GetSingleFileElement().FileLength + " byte(s)<br>");
+					Response.Write("File MimeType :" + fileUpload.GetSingleFileElement().MimeType + "<br>");
 					Response.Write("Saved File Name :" + strSavedName);
 				}
 				else
 				{
 					Response.Write("<b>Image File Mismatch!!</b><br><br>");
-					Response.Write(fileUpload.FileName + ": Image File Type is mismatch");
+					Response.Write(fileUpload.GetSingleFileElement().FileName + ": Image File Type is mismatch");
 				}
 			}
 		}

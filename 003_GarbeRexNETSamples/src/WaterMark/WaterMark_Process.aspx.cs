@@ -16,57 +16,56 @@ namespace GarbeRexNETSamples.WaterMark
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			using(FileUpload fileUpload = new FileUpload())
+			using(GarbeRex.NET.FileUpload fileUpload = new GarbeRex.NET.FileUpload())
 			{
 				// ImageProcessing : 
 				// SetSourceFile(ImagePath)를 이용하여 사용자의 
 				// 이미지 파일이 실제 이미지타입과 일치하지 않으면 False 값 반환
 				
 				//ImageProcessing 생성
-				GarbeRex.NET.ImageProc ImageProcessing = new GarbeRex.NET.ImageProc();
 	
-				if (ImageProcessing.SetSourceFile(fileUpload.TempFilePath))
+				if (fileUpload.GetSingleFileElement().IsImage)
 				{
 
 					string strWaterMarkFilePath = "/GarbeRexNETProSamples/ImageProc/WaterMark/watermark.bmp";
 
 					string strFileName;
 
-					int nPoint = fileUpload.FileName.LastIndexOf(".");
+					int nPoint = fileUpload.GetSingleFileElement().FileName.LastIndexOf(".");
 					if (nPoint > 0)
-						strFileName = fileUpload.FileName.Substring(0, nPoint);
+						strFileName = fileUpload.GetSingleFileElement().FileName.Substring(0, nPoint);
 					else
-						strFileName = fileUpload.FileName;
+						strFileName = fileUpload.GetSingleFileElement().FileName;
 
-					string strTemp_FilePath = fileUpload.TempFilePath;
+					string strTemp_FilePath = fileUpload.GetSingleFileElement().TempFilePath;
 					//이미지 워터마크 이미지 저장
-					string strImageWaterMark_FilePath = ImageProcessing.SaveAsWaterMarkImage(
-						// 원본_파일_경로 ,워터마크이미지_파일_경로 ,저장_파일_경로 ,LEFT,TOP , 가상경로여부
-						strTemp_FilePath, strWaterMarkFilePath, @"C:\temp\" + strFileName + "(image).jpg",
-						-10, 10, false	
+					string strImageWaterMark_FilePath = GarbeRex.NET.ImageProc.SaveImage(
+						// 원본_파일_경로 ,워터마크이미지_파일_경로 ,LEFT,TOP, 저장_파일_경로
+						GarbeRex.NET.ImageProc.Overlay(strTemp_FilePath, strWaterMarkFilePath, new OverlayOption { X = -10, Y = 10 }),
+						@"C:\temp\" + strFileName + "(image).jpg", new ImageSaveOption()
 					);
 					//텍스트 워터마크 저장
 
 					//원본  이미지 문자워터마크 이미지 저장				
-					string strTextWaterMark_FilePath = ImageProcessing.SaveAsWaterMarkText(
-						//이미지경로, 워터마크_텍스트, 저장경로, left, top, 폰트사이즈, 폰트스타일("Regular", "Italic", "Bold"), IsSavedVirtualPath								
-						strImageWaterMark_FilePath	, "PRIDANO(Developer Utopia!!!)", @"C:\temp\" + strFileName + "(text).jpg",
-						0, 0, 20, "Bold", false);
+					string strTextWaterMark_FilePath = GarbeRex.NET.ImageProc.SaveImage(
+						//이미지경로, 워터마크_텍스트, 폰트, left, top, 저장경로
+						GarbeRex.NET.ImageProc.Overlay(strImageWaterMark_FilePath	, "PRIDANO(Developer Utopia!!!)", new Font("Arial", 20, FontStyle.Bold), Color.Black, new OverlayOption()),
+						@"C:\temp\" + strFileName + "(text).jpg", new ImageSaveOption());
 
-					string strSavedName = ImageProcessing.SavedFileName;
+					string strSavedName = System.IO.Path.GetFileName(strTextWaterMark_FilePath);
 	
 					Response.Write("<b>Upload successfully !!</b><br><br>");
-					Response.Write("Original Path (Client) :" + fileUpload.FilePath + "<br>");
+					Response.Write("Original Path (Client) :" + fileUpload.GetSingleFileElement().FullName + "<br>");
 					Response.Write("Image WaterMark Uploaded Path (Server) :" + strImageWaterMark_FilePath + "<br>");//server path
 					Response.Write("Text WaterMark Uploaded Path (Server) :" + strTextWaterMark_FilePath + "<br>");//server path
-					Response.Write("File Length :" + fileUpload.FileLength + " byte(s)<br>");
-					Response.Write("File MimeType :" + fileUpload.MimeType + "<br>");
+					Response.Write("File Length :" + fileUpload.GetSingleFileElement().FileLength + " byte(s)<br>");
+					Response.Write("File MimeType :" + fileUpload.GetSingleFileElement().MimeType + "<br>");
 					Response.Write("Saved File Name :" + strSavedName + "<br>");
 				}
 				else
 				{
 					Response.Write("<b>Image File Mismatch!!</b><br><br>");
-					Response.Write(fileUpload.FileName + ": Image File Type is mismatch");
+					Response.Write(fileUpload.GetSingleFileElement().FileName + ": Image File Type is mismatch");
 				}
 			}
 		}

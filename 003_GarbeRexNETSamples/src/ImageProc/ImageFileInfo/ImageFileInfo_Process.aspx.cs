@@ -15,47 +15,48 @@ namespace GarbeRexNETSamples.ImageProc.ImageFileInfo
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			using(FileUpload fileUpload = new FileUpload())
+			using(GarbeRex.NET.FileUpload fileUpload = new GarbeRex.NET.FileUpload())
 			{
 				// ImageProcessing : 
 				// SetSourceFile(ImagePath)를 이용하여 사용자의 
 				// 이미지 파일이 실제 이미지타입과 일치하지 않으면 False 값 반환
 
 				//ImageProcessing 생성
-				GarbeRex.NET.ImageProc ImageProcessing = new GarbeRex.NET.ImageProc();
 
-				if (ImageProcessing.SetSourceFile(fileUpload.TempFilePath))
+				if (fileUpload.GetSingleFileElement().IsImage)
 				{
+					System.Drawing.Image ImageProcessing = GarbeRex.NET.ImageProc.GetImage(fileUpload.GetSingleFileElement().TempFilePath);
+					Metadata metadata = GarbeRex.NET.ImageProc.GetMetadata(fileUpload.GetSingleFileElement().TempFilePath);
 					Response.Write("<b>Upload successfully !!</b><br><br>");
 
 					Response.Write("<b>Image File Information</b><br>");
 					Response.Write("PixelFormat :" + ImageProcessing.PixelFormat + "<br>");
-					Response.Write("ImageWidth :" + ImageProcessing.ImageWidth + "<br>");
-					Response.Write("ImageHeight :" + ImageProcessing.ImageHeight + "<br>");
+					Response.Write("ImageWidth :" + ImageProcessing.Width + "<br>");
+					Response.Write("ImageHeight :" + ImageProcessing.Height + "<br>");
 					Response.Write("HorizontalResolution :" + ImageProcessing.HorizontalResolution + "dpi<br>");
 					Response.Write("VerticalResolution  :" + ImageProcessing.VerticalResolution + "dpi<br>");
-					Response.Write("MDDocumentName :" + ImageProcessing.MDDocumentName + "<br>");
-					Response.Write("MDImageDescription :" + ImageProcessing.MDImageDescription + "<br>");
-					Response.Write("MDEquipMake :" + ImageProcessing.MDEquipMake + "<br>");
-					Response.Write("MDEquipModel :" + ImageProcessing.MDEquipModel + "<br>");
-					Response.Write("MDSoftwareUsed :" + ImageProcessing.MDSoftwareUsed + "<br>");
-					Response.Write("MDDateTime :" + ImageProcessing.MDDateTime + "<br>");
-					Response.Write("MDArtist :" + ImageProcessing.MDArtist + "<br>");
-					Response.Write("MDExifShutterSpeed :" + ImageProcessing.MDExifShutterSpeed + "<br>");
-					Response.Write("MDExifExposureTime :" + ImageProcessing.MDExifExposureTime + "<br>");
-					Response.Write("MDExifFNumber :" + ImageProcessing.MDExifFNumber + "<br><br>");
+					Response.Write("MDDocumentName :" + metadata.GetTagString(ImageMetaDataPropertyTagIds.DocumentName) + "<br>");
+					Response.Write("MDImageDescription :" + metadata.GetTagString(ImageMetaDataPropertyTagIds.ImageDescription) + "<br>");
+					Response.Write("MDEquipMake :" + metadata.GetTagString(ImageMetaDataPropertyTagIds.EquipMake) + "<br>");
+					Response.Write("MDEquipModel :" + metadata.GetTagString(ImageMetaDataPropertyTagIds.EquipModel) + "<br>");
+					Response.Write("MDSoftwareUsed :" + metadata.GetTagString(ImageMetaDataPropertyTagIds.SoftwareUsed) + "<br>");
+					Response.Write("MDDateTime :" + metadata.GetTagString(ImageMetaDataPropertyTagIds.DateTime) + "<br>");
+					Response.Write("MDArtist :" + metadata.GetTagString(ImageMetaDataPropertyTagIds.Artist) + "<br>");
+					Response.Write("MDExifShutterSpeed :" + metadata.GetTagString(ImageMetaDataPropertyTagIds.ExifShutterSpeed) + "<br>");
+					Response.Write("MDExifExposureTime :" + metadata.GetTagString(ImageMetaDataPropertyTagIds.ExifExposureTime) + "<br>");
+					Response.Write("MDExifFNumber :" + metadata.GetTagString(ImageMetaDataPropertyTagIds.ExifFNumber) + "<br><br>");
 
-					string saveName = fileUpload.Save();
+					string saveName = fileUpload.GetSingleFileElement().Save();
 					Response.Write("<b>File Upload Information</b><br>");
-					Response.Write("Original Path (Client) :" + fileUpload.FilePath + "<br>");
+					Response.Write("Original Path (Client) :" + fileUpload.GetSingleFileElement().FullName + "<br>");
 					Response.Write("Uploaded Path (Server) :" + saveName + "<br>");//server path
-					Response.Write("File Length :" + fileUpload.FileLength + " byte(s)<br>");
-					Response.Write("File MimeType :" + fileUpload.MimeType + "<br>");
+					Response.Write("File Length :" + fileUpload.GetSingleFileElement().FileLength + " byte(s)<br>");
+					Response.Write("File MimeType :" + fileUpload.GetSingleFileElement().MimeType + "<br>");
 				}
 				else
 				{
 					Response.Write("<b>Image File Mismatch!!</b><br><br>");
-					Response.Write(fileUpload.FileName + ": Image File Type is mismatch");
+					Response.Write(fileUpload.GetSingleFileElement().FileName + ": Image File Type is mismatch");
 				}
 			}
 		}
