@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
-# Starts the samples site on http://127.0.0.1:$PORT/GarbeRexNETProSamples/ :
-# fastcgi-mono-server4 behind nginx, both on 127.0.0.1 only, in the foreground.
+# Starts the samples site on http://127.0.0.1:$PORT/GarbeRexNETProSamples/ and the MVC example on
+# http://127.0.0.1:$PORT/GarbeRexNETMvcExample/ : fastcgi-mono-server4 behind nginx, both on
+# 127.0.0.1 only, in the foreground.
 # Files the samples write to C:\Temp\ land in ./run/C:/Temp/ (MONO_IOMAP=all).
 set -eu
 cd "$(dirname "$0")"
@@ -41,11 +42,12 @@ trap stop EXIT
 trap 'exit 0' INT TERM
 
 (cd "$run" && MONO_IOMAP=all exec fastcgi-mono-server4 \
-    /applications=/GarbeRexNETProSamples:"$top/003_GarbeRexNETSamples/src" \
+    /applications=/GarbeRexNETProSamples:"$top/003_GarbeRexNETSamples/src",/GarbeRexNETMvcExample:"$top/002_GarbeRexNETMvc/example" \
     /socket=tcp:127.0.0.1:$FCGI_PORT) &
 pids+=($!)
 nginx -c "$run/nginx/nginx.conf" &
 pids+=($!)
 
 echo "Samples: http://127.0.0.1:$PORT/GarbeRexNETProSamples/"
+echo "MVC example: http://127.0.0.1:$PORT/GarbeRexNETMvcExample/"
 wait -n

@@ -160,6 +160,7 @@ namespace GarbeRexNET.Tests
     public class Reply
     {
         public int Status;
+        public string StatusDescription;
         public Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public byte[] Body;
         public string Text { get { return Encoding.UTF8.GetString(Body); } }
@@ -236,7 +237,7 @@ namespace GarbeRexNET.Tests
         public override bool IsEntireEntityBodyIsPreloaded() { return true; }
         public override int ReadEntityBody(byte[] buffer, int size) { return 0; }
 
-        public override void SendStatus(int statusCode, string statusDescription) { Reply.Status = statusCode; }
+        public override void SendStatus(int statusCode, string statusDescription) { Reply.Status = statusCode; Reply.StatusDescription = statusDescription; }
         public override void SendKnownResponseHeader(int index, string value) { Reply.Headers[GetKnownResponseHeaderName(index)] = value; }
         public override void SendUnknownResponseHeader(string name, string value) { Reply.Headers[name] = value; }
         public override void SendResponseFromMemory(byte[] data, int length) { Output.Write(data, 0, length); }
