@@ -10,6 +10,9 @@ PORT=${PORT:-8080}
 FCGI_PORT=${FCGI_PORT:-9090}
 run=$top/run
 mkdir -p "$run/C:/Temp/GarbeRexTemp" "$run/nginx"
+# The DownloadBlob sample's database (see stubs/OleDb.cs), where the sample names it.
+db="$run/C:/Program Files/Pridano/GarbeRex.NET Professional/NET1/Samples"
+[ -f "$db/GARBEREX.mdb" ] || { mkdir -p "$db" && cp stubs/GARBEREX.mdb "$db/"; }
 dotnet build GarbeRexNET.slnx -nologo -v q
 
 cat > "$run/nginx/nginx.conf" <<CONF

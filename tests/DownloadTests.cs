@@ -13,9 +13,9 @@ namespace GarbeRexNET.Tests
         /// <summary>
         /// Uploads through the sample and answers the download link it gives.
         /// </summary>
-        static string Upload(SiteHost site, string sample, string name)
+        static string Upload(SiteHost site, string sample, string name, byte[] content = null)
         {
-            Reply reply = site.Post(sample + "/Upload_process.aspx?use=gartefen", Part.File("file1", name, Content));
+            Reply reply = site.Post(sample + "/Upload_process.aspx?use=gartefen", Part.File("file1", name, content ?? Content));
             Assert.True(reply.Status == 200, reply.Text);
             return sample + "/" + WebUtility.HtmlDecode(Regex.Match(reply.Text, "href='([^']*)'").Groups[1].Value);
         }
@@ -62,12 +62,28 @@ namespace GarbeRexNET.Tests
         }
 
         [Fact]
-        public void ADataReaderColumnIsSentAsTheFile()
+        public void TheBlobSampleStoresEachFileAsARowAndSendsItBack()
         {
+            // The sample's database, where it names it (C:\Program Files\...), fresh from stubs/.
+            string db = "C:/Program Files/Pridano/GarbeRex.NET Professional/NET1/Samples";
+            Directory.CreateDirectory(db);
+            File.Copy(Path.Combine(SiteHost.Root, "stubs/GARBEREX.mdb"), Path.Combine(db, "GARBEREX.mdb"), true);
             var site = SiteHost.Start();
-            Reply reply = site.Get("Probe.aspx?probe=DownloadBlob");
-            Assert.Equal(new byte[] { 9, 8, 7 }, reply.Body);
-            Assert.StartsWith("attachment; filename=\"blob.bin\"", reply.Headers["Content-Disposition"]);
+            byte[] other = { 7, 6, 5 };
+            string first = Upload(site, "DownloadBlob", "first.jpg");
+            string second = Upload(site, "DownloadBlob", "second.bin", other);
+            Assert.EndsWith("DownloadBlob.aspx?fileid=1", first);
+            Assert.EndsWith("DownloadBlob.aspx?fileid=2", second);
+
+            Reply reply = site.Get(first);
+            Assert.Equal(Content, reply.Body);
+            Assert.StartsWith("attachment; filename=\"first.jpg\"", reply.Headers["Content-Disposition"]);
+            reply = site.Get(second);
+            Assert.Equal(other, reply.Body);
+            Assert.StartsWith("attachment; filename=\"second.bin\"", reply.Headers["Content-Disposition"]);
+
+            Reply empty = site.Post("DownloadBlob/Upload_process.aspx?use=gartefen", Part.File("file1", "", new byte[0]));
+            Assert.Equal("Upload File is Not Specified.", empty.Text);
         }
 
         [Fact]

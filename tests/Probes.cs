@@ -1,4 +1,3 @@
-using System.Data;
 using System.IO;
 using System.Linq;
 using System.Web;
@@ -50,22 +49,6 @@ namespace GarbeRexNET.Tests
                 FileElement file = upload.GetSingleFileElement();
                 return file.FileName + "|" + file.SaveAs(Path.Combine(upload.DefaultPath, "assembled-" + file.FileName));
             }
-        }
-
-        public static string DownloadBlob()
-        {
-            var table = new DataTable();
-            table.Columns.Add("filename", typeof(string));
-            table.Columns.Add("filesize", typeof(int));
-            table.Columns.Add("filedata", typeof(byte[]));
-            table.Rows.Add("blob.bin", 3, new byte[] { 9, 8, 7 });
-            using (DataTableReader reader = table.CreateDataReader())
-            using (var download = new FileDownload())
-            {
-                reader.Read();
-                download.Download(reader, 2, reader.GetString(0));
-            }
-            return null;
         }
     }
 }
