@@ -105,7 +105,7 @@ namespace System.Data.OleDb
 
         internal DataTable ExecuteSelect()
         {
-            Match match = Match(SelectStatement);
+            Match match = Parse(SelectStatement);
             DataTable table = Table(match);
             DataRow[] rows = table.Rows.Cast<DataRow>().ToArray();
             if (match.Groups["key"].Success)
@@ -142,7 +142,7 @@ namespace System.Data.OleDb
 
         internal void ExecuteInsert()
         {
-            Match match = Match(InsertStatement);
+            Match match = Parse(InsertStatement);
             DataTable table = Table(match);
             DataColumn[] columns = Columns(table, match.Groups["columns"].Value);
             DataRow row = table.NewRow();
@@ -154,7 +154,7 @@ namespace System.Data.OleDb
             this.connection.Save();
         }
 
-        private Match Match(Regex statement)
+        private Match Parse(Regex statement)
         {
             Match match = statement.Match(this.commandText);
             if (!match.Success)
