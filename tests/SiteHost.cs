@@ -36,6 +36,9 @@ namespace GarbeRexNET.Tests
             // The samples write to C:\Temp\, which MONO_IOMAP maps to ./C:/Temp/; the start
             // command creates the same folders.
             Directory.CreateDirectory("C:/Temp/GarbeRexTemp");
+            // Each site's domain would take inotify instances for its file watchers, and a run
+            // of sites reaches the user's limit (128); the tests need no restarts on change.
+            Environment.SetEnvironmentVariable("MONO_MANAGED_WATCHER", "disabled");
             string dir = Path.Combine(Path.GetTempPath(), "garberex-site-" + Guid.NewGuid().ToString("N"));
             Copy(Path.Combine(Root, site), dir);
             string bin = Path.Combine(dir, "bin");
