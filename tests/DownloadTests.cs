@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
+using System.Web;
 using Xunit;
 
 namespace GarbeRexNET.Tests
@@ -49,6 +50,26 @@ namespace GarbeRexNET.Tests
             Assert.Equal(200, head.Status);
             Assert.Equal("9", head.Headers["Content-Length"]);
             Assert.Empty(head.Body);
+
+            Reply longer = site.Get(link, "Range: bytes=-2000");
+            Assert.Equal(206, longer.Status);
+            Assert.Equal("bytes 0-8/9", longer.Headers["Content-Range"]);
+            Assert.Equal(Content, longer.Body);
+        }
+
+        [Fact]
+        public void TheLastModifiedDateServesAsValidator()
+        {
+            var site = SiteHost.Start();
+            string link = Upload(site, "Download", "dated-" + Guid.NewGuid().ToString("N") + ".bin");
+            string lastModified = site.Get(link).Headers["Last-Modified"];
+            Assert.Equal(304, site.Get(link, "If-Modified-Since: " + lastModified).Status);
+
+            // A resumed download whose If-Range is that date gets the range it asks for.
+            string path = HttpUtility.ParseQueryString(link.Substring(link.IndexOf('?') + 1))["filepath"];
+            Reply part = site.Get("Probe.aspx?probe=DownloadStrict&path=" + Uri.EscapeDataString(path), "Range: bytes=2-5", "If-Range: " + lastModified);
+            Assert.Equal(206, part.Status);
+            Assert.Equal(new byte[] { 0xFF, 0xE0, 1, 2 }, part.Body);
         }
 
         [Fact]

@@ -42,6 +42,18 @@ namespace GarbeRexNET.Tests
             }
         }
 
+        /// <summary>
+        /// Sends the file named by the query's path with ranges only behind If-Range.
+        /// </summary>
+        public static string DownloadStrict()
+        {
+            using (var download = new FileDownload())
+            {
+                download.Download(HttpContext.Current.Request.QueryString["path"], new DownloadOption { AllowingWeakRange = false });
+            }
+            return "";
+        }
+
         public static string SaveAssembled()
         {
             using (var upload = new GarbeRex.NET.FileUpload())

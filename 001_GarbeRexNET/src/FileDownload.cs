@@ -13,13 +13,21 @@ namespace GarbeRex.NET
         /// <summary>
         /// Default Constructor
         /// </summary>
-        public FileDownload() : base(HttpContext.Current) { }
+        public FileDownload() : this(HttpContext.Current) { }
 
         /// <summary>
         /// Constructor that receives the WebContext object
         /// </summary>
         /// <param name="context">HttpContext object</param>
-        public FileDownload(HttpContext context) : base(context) { }
+        public FileDownload(HttpContext context) : base(context)
+        {
+            this.Context = context;
+        }
+
+        /// <summary>
+        /// The context whose request and response the downloads use.
+        /// </summary>
+        private HttpContext Context { get; set; }
 
         /// <summary>
         /// Destructor
@@ -96,10 +104,8 @@ namespace GarbeRex.NET
         /// <param name="option">Download environment setting information.</param>
         public void Download(string filePath, DownloadOption option)
         {
-            // Web-relative paths are mapped through HttpContext.Current rather than the
-            // constructor's context, so a current request is required even when a context was
-            // passed in.
-            FileInfo targetFile = new FileInfo(GARTEFENUtil.IsWebSubPath(filePath) ? HttpContext.Current.Server.MapPath(filePath) : filePath);
+            // Web-relative paths are mapped through the constructor's context.
+            FileInfo targetFile = new FileInfo(GARTEFENUtil.IsWebSubPath(filePath) ? this.Context.Server.MapPath(filePath) : filePath);
 
             this.Download(targetFile, option);
         }
@@ -130,7 +136,7 @@ namespace GarbeRex.NET
         {
             // Same resolution as the single-path overload: web-relative paths are mapped to disk,
             // anything else is used as a physical path.
-            FileInfo targetFile = new FileInfo(GARTEFENUtil.IsWebSubPath(filePath) ? HttpContext.Current.Server.MapPath(filePath) : filePath);
+            FileInfo targetFile = new FileInfo(GARTEFENUtil.IsWebSubPath(filePath) ? this.Context.Server.MapPath(filePath) : filePath);
 
             this.Download(targetFile, fileName, option);
         }
@@ -213,8 +219,8 @@ namespace GarbeRex.NET
                 // Path.GetFileName keeps only the last segment of the client name, so
                 // "docs/q1/report.pdf" is sent as "report.pdf".
                 ResourceDownloader.Download(
-                        HttpContext.Current.Request,
-                        HttpContext.Current.Response,
+                        this.Context.Request,
+                        this.Context.Response,
                         file,
                         Path.GetFileName(fileName),
                         option.IsInline, option.MimeType,
@@ -280,8 +286,8 @@ namespace GarbeRex.NET
                 // fileName is passed as given, without the Path.GetFileName step the FileInfo
                 // overload uses.
                 ResourceDownloader.Download(
-                        HttpContext.Current.Request,
-                        HttpContext.Current.Response,
+                        this.Context.Request,
+                        this.Context.Response,
                         stream,
                         fileName,
                         option.IsInline,
@@ -338,8 +344,8 @@ namespace GarbeRex.NET
             try
             {
                 ResourceDownloader.Download(
-                        HttpContext.Current.Request,
-                        HttpContext.Current.Response,
+                        this.Context.Request,
+                        this.Context.Response,
                         reader,
                         columnIndex,
                         fileName,

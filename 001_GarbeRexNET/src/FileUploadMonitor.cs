@@ -346,7 +346,7 @@ namespace GarbeRex.NET
             if (!_isUseMonitor)
                 return;
 
-            String uAgent = _Request.UserAgent;
+            String uAgent = _Request.UserAgent ?? String.Empty;
 
             // A negative Expires keeps the browser from showing a cached snapshot on each refresh.
             _Response.Expires = -1;

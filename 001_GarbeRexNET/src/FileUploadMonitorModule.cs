@@ -21,6 +21,8 @@ namespace GarbeRex.NET
         : IHttpModule
     {
         Timer _timer;
+        // True from StartCleaner to StopCleaner; a cleaning pass restarts the timer only then.
+        bool _cleanerRunning;
         int _timeAgo;
         DirectoryInfo _dir;
     
@@ -467,6 +469,7 @@ namespace GarbeRex.NET
                 _timer.Interval = env.CleanerIntervalTime;
                 _timeAgo = env.TimeAgoForCleaning;
                 _dir = new DirectoryInfo(env.TempRepository);
+                _cleanerRunning = true;
                 _timer.Start();
                 GARTEFENUtil.LogLine(string.Format("Temp file cleaner[{0}] is starting.", this.GetHashCode()));
             }
@@ -477,6 +480,7 @@ namespace GarbeRex.NET
         /// <param name="termination">if set to <c>true</c> [termination].</param>
         private void StopCleaner(bool termination)
         {
+            _cleanerRunning = false;
             if (_timer.Enabled)
             {
                 _timer.Stop();
@@ -506,7 +510,10 @@ namespace GarbeRex.NET
             {
                 // ignore cleaning failures
             }
-            _timer.Start();
+            if (_cleanerRunning)
+            {
+                _timer.Start();
+            }
             GARTEFENUtil.LogLine(string.Format("Temp file cleaner[{0}]: {1} worked.", this.GetHashCode(), e.SignalTime.ToLongTimeString()));
         }
         /// <summary>

@@ -24,7 +24,7 @@ namespace GarbeRex.NET
         {
             if(obj != null)
             {
-                MethodInfo cm = obj.GetType().GetMethod("Close", BindingFlags.Public);
+                MethodInfo cm = obj.GetType().GetMethod("Close", BindingFlags.Public | BindingFlags.Instance, null, Type.EmptyTypes, null);
                 if(cm != default(MethodInfo))
                     cm.Invoke(obj, null);
                 else

@@ -58,6 +58,10 @@ namespace GarbeRex.NET
 
 			try
 			{
+				// The source is read into memory before an existing target is deleted, since the
+				// target may be the source itself.
+				img = System.Drawing.Image.FromStream(new MemoryStream(File.ReadAllBytes(imgFilePath)));
+
 				if((File.Exists(strSavedPath))) 
 				{
 					if(bOverwrite == true)
@@ -94,8 +98,6 @@ namespace GarbeRex.NET
 						while(true);
 					}
 				}
-
-				img = System.Drawing.Image.FromFile(imgFilePath);
 
 				// The format string is matched case-insensitively. Only these three values are
 				// accepted; anything else throws.
@@ -167,6 +169,17 @@ namespace GarbeRex.NET
 
 			try
 			{
+				// The thumbnail is made before an existing target is deleted, since the target may
+				// be the source itself.
+				objThumb = new ImageResize();
+
+				objThumb.File = imgFilePath;
+				objThumb.Height = nHeight;
+				objThumb.Width = nWidth;
+				objThumb.UsePercentages = false;
+
+				thumb = objThumb.GetThumbnail();
+
 				// Handles an existing file the same way as ConvertImgFmtProc: delete it, or pick
 				// "name(N).ext".
 				if((File.Exists(strSavedPath))) 
@@ -202,15 +215,6 @@ namespace GarbeRex.NET
 						while(true);
 					}
 				}
-
-				objThumb = new ImageResize();
-
-				objThumb.File = imgFilePath;
-				objThumb.Height = nHeight;
-				objThumb.Width = nWidth;
-				objThumb.UsePercentages = false;
-
-				thumb = objThumb.GetThumbnail();
 
 				// The thumbnail is always written as JPEG, whatever extension strSavedPath has.
 				thumb.Save(strSavedPath, System.Drawing.Imaging.ImageFormat.Jpeg);
@@ -389,6 +393,7 @@ namespace GarbeRex.NET
 						new PointF(posX, posY), stringFormat);
 					
 					font.Dispose();
+					stringFormat.Dispose();
 					semiTransBrush.Dispose();
 					semiTransBrush2.Dispose();
 				}

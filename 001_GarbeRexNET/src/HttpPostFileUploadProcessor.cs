@@ -222,19 +222,30 @@ namespace GarbeRex.NET
 
 							if (filenameToken != "")
 							{
-								// avoid overwrite
+								// avoid overwrite: a name that another request creates between the
+								// check and the create is passed over
 								int index = 0;
 								while (true)
 								{
 									filename = _defaultPath + "GarbeRex$$(" + index + ").tmp";
 									if (File.Exists(filename) == false)
 									{
-										break;
+										try
+										{
+											fs = new FileStream(filename, FileMode.CreateNew, FileAccess.Write);
+											break;
+										}
+										catch (IOException)
+										{
+											if (File.Exists(filename) == false)
+											{
+												throw;
+											}
+										}
 									}
 									index++;
 								}
 
-								fs = new FileStream(filename, FileMode.Create, FileAccess.Write);
 								_tempFilenameCollection.Add(filename);
 
 								// debugging info
@@ -699,6 +710,11 @@ namespace GarbeRex.NET
 				int bytesRead = _Request.InputStream.Read(_ReadingBuffer, 0, readingBufferSize);
 				_EntityBodyPos += bytesRead;
 				_ReadingBufferSize = bytesRead;
+				// A short read leaves the rest of the body to the next call.
+				if (bytesRead < readingBufferSize)
+				{
+					_IsEntireEntityBodyRead = false;
+				}
 
 				if (_FileUploadMonitor.IsUseMonitor == true)
 				{
@@ -787,11 +803,14 @@ namespace GarbeRex.NET
 				}
 			}
 
+			/// <summary>
+			/// The count of bytes added, not the room the buffer has.
+			/// </summary>
 			public int Length
 			{
 				get
 				{
-					return _length;
+					return _position;
 				}
 			}
 

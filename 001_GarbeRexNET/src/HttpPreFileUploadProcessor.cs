@@ -80,11 +80,11 @@ namespace GarbeRex.NET
 					return;
 
 				// ===========================================
-				// Requests larger than MaxRequestLength(KB)
-				// are left to ASP.NET.
+				// Requests larger than MaxFileLength(KB)
+				// are left to ASP.NET, which refuses them.
 				// ===========================================
 
-				if (contentLength > _maxRequestLength*1024)
+				if (contentLength > _maxFileLength*1024)
 					return;         
 
 				// ========================================
@@ -208,16 +208,26 @@ namespace GarbeRex.NET
 					while (true)
 					{
 						// Names are probed upward from zero until one is free, e.g. with (0) and
-						// (1) taken the file becomes "GarbeRex$$(2).tmp". The check and the create
-						// are separate steps, so two requests probing at once can reach the same
-						// number.
+						// (1) taken the file becomes "GarbeRex$$(2).tmp". The file is created only
+						// if it does not exist yet, so a name that another request takes between
+						// the check and the create is passed over.
 						tmpFilename = _defaultPath + "GarbeRex$$(" + nCount + ").tmp";
 						if (!File.Exists(tmpFilename))
-							break;
+						{
+							try
+							{
+								fs = new FileStream(tmpFilename, FileMode.CreateNew, FileAccess.Write);
+								break;
+							}
+							catch (IOException)
+							{
+								if (!File.Exists(tmpFilename))
+									throw;
+							}
+						}
 						nCount++;
 					}
-        
-					fs = new FileStream(tmpFilename, FileMode.Create, FileAccess.Write);
+
 					// The name is recorded right after the stream opens so that the catch block
 					// deletes it, along with earlier files, if any later read or write fails.
 					_tempFilenameCollection.Add(tmpFilename);
@@ -935,6 +945,9 @@ namespace GarbeRex.NET
 					// ========================
 					_UnpreloadedEntityBodyPos += readingSize;
 					_ReadingBufferSize       += readingSize;                        
+					// A short read leaves the rest of the body to the next call.
+					if (readingSize < readingCount)
+						_IsEntireEntityBodyRead = false;
 				}
 				else
 				{
@@ -957,6 +970,8 @@ namespace GarbeRex.NET
 					// ========================
 					_UnpreloadedEntityBodyPos += readingSize;                
 					_ReadingBufferSize        = readingSize;                
+					if (readingSize < readingCount)
+						_IsEntireEntityBodyRead = false;
 
 					// =======================
 					// Upload Monitor
@@ -1053,9 +1068,12 @@ namespace GarbeRex.NET
 			}
 
 
+			/// <summary>
+			/// The count of bytes added, not the room the buffer has.
+			/// </summary>
 			public int  Length
 			{
-				get {return _length;}
+				get {return _position;}
 			}
 
 			public void  AddData(byte[] buffer, int bufferLength)

@@ -117,8 +117,8 @@ namespace GarbeRex.NET
 
         public static string ToAsciiString(PropertyItem propItem)
         {
-            // The last byte is dropped, treating it as the string terminator.
-            return (new ASCIIEncoding()).GetString(propItem.Value, 0, propItem.Len - 1) ?? String.Empty;
+            // The last byte is dropped, treating it as the string terminator; an empty value gives "".
+            return (new ASCIIEncoding()).GetString(propItem.Value, 0, Math.Max(propItem.Len - 1, 0)) ?? String.Empty;
         }
 
         public static string ToRationalString(PropertyItem propItem)

@@ -30,13 +30,10 @@ namespace GarbeRex.NET
             try
             {
                 Image img = null;
-                // The file is opened read-only and the stream is closed as soon as decoding
-                // finishes. The returned image must still be usable after the stream is gone, so
-                // check any change against how Image.FromStream keeps its stream.
-                using (FileStream fs = new FileStream(source.FullName, FileMode.Open, FileAccess.Read))
-                {
-                    img = Image.FromStream(fs);
-                }
+                // An image reads from its stream for as long as it lives, so it is decoded from a
+                // copy of the file in memory: the stream lives with the image and the file is not
+                // held open.
+                img = Image.FromStream(new MemoryStream(File.ReadAllBytes(source.FullName)));
                 return img;
             }
             catch (GarbeRexImageException)
@@ -1369,11 +1366,14 @@ namespace GarbeRex.NET
         {
             // The output format is taken from the source's RawFormat, so a frame taken from a GIF
             // is saved as GIF. The quality setting keeps the default value of ImageSaveOption.
-            return SaveImage(GetAnimationFrame(imgSource, frameIndex), target, new ImageSaveOption()
+            using (Image imgFrame = GetAnimationFrame(imgSource, frameIndex))
             {
-                OutputFormat = imgSource.RawFormat,
-                IsOverwrite = overwrite
-            });
+                return SaveImage(imgFrame, target, new ImageSaveOption()
+                {
+                    OutputFormat = imgSource.RawFormat,
+                    IsOverwrite = overwrite
+                });
+            }
         }
 
         /// <summary> 이미지의 특정 프레임을 추출하여 이미지 파일로 저장 </summary>
@@ -1384,11 +1384,14 @@ namespace GarbeRex.NET
         /// <returns>저장된 이미지 파일의 확장자 포함 파일이름</returns>
         public static string ExtractAnimationFrame(Image imgSource, int frameIndex, string targetPath, bool overwrite)
         {
-            return SaveImage(GetAnimationFrame(imgSource, frameIndex), targetPath, new ImageSaveOption()
+            using (Image imgFrame = GetAnimationFrame(imgSource, frameIndex))
             {
-                OutputFormat = imgSource.RawFormat,
-                IsOverwrite = overwrite
-            });
+                return SaveImage(imgFrame, targetPath, new ImageSaveOption()
+                {
+                    OutputFormat = imgSource.RawFormat,
+                    IsOverwrite = overwrite
+                });
+            }
         }
 
         /// <summary> 이미지의 특정 프레임을 추출하여 이미지 파일로 저장 </summary>

@@ -79,6 +79,7 @@ namespace GarbeRex.NET
 				if (useAntialiasing)
 				{
 					g.SmoothingMode = SmoothingMode.AntiAlias;
+					g.InterpolationMode = InterpolationMode.HighQualityBicubic;
 				}
 				g.DrawImage(source, 0, 0, dstBitmap.Width, dstBitmap.Height);
 				g.SmoothingMode = SmoothingMode.Default;
@@ -239,6 +240,7 @@ namespace GarbeRex.NET
 				if (useAntialiasing)
 				{
 					graphics.SmoothingMode = SmoothingMode.AntiAlias;
+					graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
 				}
 
 				graphics.DrawImage(source, destineRec, sourceRec, GraphicsUnit.Pixel);

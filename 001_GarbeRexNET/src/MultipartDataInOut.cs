@@ -115,15 +115,15 @@ namespace GarbeRex.NET
                 if (this.Cache[i] == CR)
                 {
                     // A CR in the last scanned byte may be the first half of a CRLF split across
-                    // reads. The bytes before it are returned and the CR is kept as the only byte
-                    // in the cache for the next call.
+                    // reads. The bytes before it are returned and the CR, with any bytes after it,
+                    // stays at the front of the cache for the next call.
                     if ((i + 1) == size)
                     {
                         //last
                         Buffer.BlockCopy(this.Cache, 0, output, 0, i);
 
-                        this.Cache[0] = this.Cache[i];
-                        this.CacheLength = 1;
+                        this.CacheLength -= i;
+                        Buffer.BlockCopy(this.Cache, i, this.Cache, 0, this.CacheLength);
                         crlf = false;
                         return i;
                     }

@@ -97,7 +97,8 @@ namespace GarbeRex.NET
             response.ContentType = mime + ";charset=" + response.HeaderEncoding.WebName;
 
             long fileSize = target.Length;
-            DateTime lastModified = target.LastWriteTimeUtc;
+            // HTTP dates carry whole seconds, so the file's time is compared without its fraction.
+            DateTime lastModified = target.LastWriteTimeUtc.AddTicks(-(target.LastWriteTimeUtc.Ticks % TimeSpan.TicksPerSecond));
 
             var rangeHeader = request.Headers[HEADER_RANGE];
             var ifNoneMatchHeader = request.Headers[HEADER_IF_NONE_MATCH];
@@ -107,14 +108,14 @@ namespace GarbeRex.NET
             if (request.Headers[HEADER_IF_MODIFIED_SINCE] != null)
             {
                 GARTEFENUtil.LogLine("HEADER If-Modified-Since = " + request.Headers[HEADER_IF_MODIFIED_SINCE]);
-                GARTEFENUtil.TryParseNullable<DateTime>(request.Headers[HEADER_IF_MODIFIED_SINCE], out ifModifiedSinceHeader, DateTime.TryParse);
+                GARTEFENUtil.TryParseNullable<DateTime>(request.Headers[HEADER_IF_MODIFIED_SINCE], out ifModifiedSinceHeader, TryParseHttpDate);
             }
 
             DateTime? ifUnModifiedSinceHeader = null;
             if (request.Headers[HEADER_IF_UNMODIFIED_SINCE] != null)
             {
                 GARTEFENUtil.LogLine("HEADER If-Unmodified-Since = " + request.Headers[HEADER_IF_UNMODIFIED_SINCE]);
-                GARTEFENUtil.TryParseNullable<DateTime>(request.Headers[HEADER_IF_UNMODIFIED_SINCE], out ifUnModifiedSinceHeader, DateTime.TryParse);
+                GARTEFENUtil.TryParseNullable<DateTime>(request.Headers[HEADER_IF_UNMODIFIED_SINCE], out ifUnModifiedSinceHeader, TryParseHttpDate);
             }
 
             if (useClientCache)
@@ -184,7 +185,7 @@ namespace GarbeRex.NET
                 {
                     // If-Range holds either a date or an ETag. Text that does not parse as a date
                     // is treated as an ETag.
-                    if (!GARTEFENUtil.TryParseNullable<DateTime>(request.Headers[HEADER_IF_RANGE], out ifRangeHeader, DateTime.TryParse, false))
+                    if (!GARTEFENUtil.TryParseNullable<DateTime>(request.Headers[HEADER_IF_RANGE], out ifRangeHeader, TryParseHttpDate, false))
                     {
                         etagRange = request.Headers[HEADER_IF_RANGE];
                     }
@@ -237,8 +238,8 @@ namespace GarbeRex.NET
             else
             {
                 // Example: for a 1000-byte file, Start -200 gives start 800 and end 999, length
-                // 200. An End past the file is clamped to 999.
-                long start = range.Start.Value < 0 ? (fileSize - Math.Abs(range.Start.Value)) : range.Start.Value;
+                // 200, and Start -2000 gives the whole file. An End past the file is clamped to 999.
+                long start = range.Start.Value < 0 ? Math.Max(0, fileSize - Math.Abs(range.Start.Value)) : range.Start.Value;
                 long end = range.End.HasValue ? ((range.End.Value < fileSize) ? range.End.Value : fileSize - 1) : (fileSize - 1);
                 long length = (end - start) + 1;
 
@@ -308,6 +309,14 @@ namespace GarbeRex.NET
         }
 
         /// <summary>
+        /// HTTP dates are GMT; they are read as UTC to compare with the file's UTC time.
+        /// </summary>
+        private static bool TryParseHttpDate(string s, out DateTime result)
+        {
+            return DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out result);
+        }
+
+        /// <summary>
         /// Builds Content-Disposition with both filename and filename*. The name is percent-encoded
         /// in the header encoding, except for Safari, which gets it raw.
         /// </summary>
@@ -315,7 +324,7 @@ namespace GarbeRex.NET
         {
             string userAgent = request.UserAgent ?? String.Empty;
             BrowserAgentKinds kind = BrowserAgentKinds.Unknown;
-            Path.GetFileName(filename);
+            filename = Path.GetFileName(filename);
             string escapedName = null;
 
             // Order matters: Chrome and Opera agents also contain "Safari", and some agents carry
