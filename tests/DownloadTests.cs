@@ -12,12 +12,14 @@ namespace GarbeRexNET.Tests
         static readonly byte[] Content = { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 4, 5 };
 
         /// <summary>
-        /// Uploads through the sample and answers the download link it gives.
+        /// Uploads through the sample, checks that it shows the client's name as text, and answers
+        /// the download link it gives.
         /// </summary>
         static string Upload(SiteHost site, string sample, string name, byte[] content = null)
         {
             Reply reply = site.Post(sample + "/Upload_process.aspx?use=gartefen", Part.File("file1", name, content ?? Content));
             Assert.True(reply.Status == 200, reply.Text);
+            Assert.Equal(WebUtility.HtmlEncode(name), Regex.Match(reply.Text, @"\(Client\) ?: ?(.*?)<br>").Groups[1].Value);
             return sample + "/" + WebUtility.HtmlDecode(Regex.Match(reply.Text, "href='([^']*)'").Groups[1].Value);
         }
 
@@ -27,12 +29,19 @@ namespace GarbeRexNET.Tests
         public void AnUploadedFileComesBackThroughTheSample(string sample)
         {
             var site = SiteHost.Start();
-            string name = "report-" + Guid.NewGuid().ToString("N") + ".jpg";
-            Reply reply = site.Get(Upload(site, sample, name));
+            string name = "Q&A-" + Guid.NewGuid().ToString("N") + ".jpg";
+            string link = Upload(site, sample, name);
+            Reply reply = site.Get(link);
             Assert.Equal(200, reply.Status);
             Assert.Equal(Content, reply.Body);
-            Assert.StartsWith("attachment; filename=\"" + name + "\"", reply.Headers["Content-Disposition"]);
+            Assert.StartsWith("attachment; filename=\"" + HttpUtility.UrlEncode(name) + "\"", reply.Headers["Content-Disposition"]);
             Assert.StartsWith("application/octet-stream", reply.Headers["Content-Type"]);
+
+            // A file of the same name in another folder is not what the link's page sends.
+            string other = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), name);
+            Directory.CreateDirectory(Path.GetDirectoryName(other));
+            File.WriteAllText(other, "elsewhere");
+            Assert.Equal(Content, site.Get(Regex.Replace(link, "filepath=[^&]*", "filepath=" + Uri.EscapeDataString(other))).Body);
         }
 
         [Fact]
@@ -92,7 +101,7 @@ namespace GarbeRexNET.Tests
             var site = SiteHost.Start();
             byte[] other = { 7, 6, 5 };
             string first = Upload(site, "DownloadBlob", "first.jpg");
-            string second = Upload(site, "DownloadBlob", "second.bin", other);
+            string second = Upload(site, "DownloadBlob", "R&D.bin", other);
             Assert.EndsWith("DownloadBlob.aspx?fileid=1", first);
             Assert.EndsWith("DownloadBlob.aspx?fileid=2", second);
 
@@ -101,7 +110,7 @@ namespace GarbeRexNET.Tests
             Assert.StartsWith("attachment; filename=\"first.jpg\"", reply.Headers["Content-Disposition"]);
             reply = site.Get(second);
             Assert.Equal(other, reply.Body);
-            Assert.StartsWith("attachment; filename=\"second.bin\"", reply.Headers["Content-Disposition"]);
+            Assert.StartsWith("attachment; filename=\"R%26D.bin\"", reply.Headers["Content-Disposition"]);
 
             Reply empty = site.Post("DownloadBlob/Upload_process.aspx?use=gartefen", Part.File("file1", "", new byte[0]));
             Assert.Equal("Upload File is Not Specified.", empty.Text);

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using GarbeRex.NET;
@@ -90,34 +91,45 @@ namespace GarbeRexNET.Tests
         static string Value(Reply reply, string label)
         {
             Assert.True(reply.Status == 200, reply.Text);
-            return Regex.Match(reply.Text, Regex.Escape(label) + " ?:(.*?)<br>").Groups[1].Value;
+            return WebUtility.HtmlDecode(Regex.Match(reply.Text, Regex.Escape(label) + " ?:(.*?)<br>").Groups[1].Value);
+        }
+
+        /// <summary>
+        /// Posts an image named with an ampersand, which the page must show as text.
+        /// </summary>
+        static Reply PostNamed(string page, string name, byte[] content)
+        {
+            Reply reply = SiteHost.Start().Post(page, Part.File("file1", name, content, "image/png"));
+            Assert.Equal(name, Value(reply, "Original Path (Client)"));
+            Assert.DoesNotContain(name, reply.Text);
+            return reply;
         }
 
         static string UniqueName()
         {
-            return "pic-" + Guid.NewGuid().ToString("N");
+            return "pic&" + Guid.NewGuid().ToString("N");
         }
 
         [Fact]
         public void ConvertImageFormatWritesAJpeg()
         {
             string name = UniqueName();
-            Reply reply = SiteHost.Start().Post("ConvertImageFormat/ConvertImageFormat_Process.aspx?use=gartefen", Part.File("file1", name + ".png", Png(), "image/png"));
+            Reply reply = PostNamed("ConvertImageFormat/ConvertImageFormat_Process.aspx?use=gartefen", name + ".png", Png());
             AssertImage(Value(reply, "Uploaded Path (Server)"), ImageFormat.Jpeg, 200, 100);
-            Assert.EndsWith("Saved File Name :" + name + ".jpg", reply.Text);
+            Assert.EndsWith("Saved File Name :" + WebUtility.HtmlEncode(name) + ".jpg", reply.Text);
         }
 
         [Fact]
         public void ThumbnailWritesATenthOfTheImage()
         {
-            Reply reply = SiteHost.Start().Post("Thumbnail/Thumbnail_Process.aspx?use=gartefen", Part.File("file1", UniqueName() + ".png", Png(), "image/png"));
+            Reply reply = PostNamed("Thumbnail/Thumbnail_Process.aspx?use=gartefen", UniqueName() + ".png", Png());
             AssertImage(Value(reply, "Uploaded Path (Server)"), ImageFormat.Jpeg, 20, 10);
         }
 
         [Fact]
         public void WaterMarkWritesTheImageAndTheTextMarkedCopies()
         {
-            Reply reply = SiteHost.Start().Post("WaterMark/WaterMark_Process.aspx?use=gartefen", Part.File("file1", UniqueName() + ".png", Png(), "image/png"));
+            Reply reply = PostNamed("WaterMark/WaterMark_Process.aspx?use=gartefen", UniqueName() + ".png", Png());
             AssertImage(Value(reply, "Image WaterMark Uploaded Path (Server)"), ImageFormat.Jpeg, 200, 100);
             AssertImage(Value(reply, "Text WaterMark Uploaded Path (Server)"), ImageFormat.Jpeg, 200, 100);
         }
@@ -126,13 +138,13 @@ namespace GarbeRexNET.Tests
         public void ImageFileInfoShowsTheImageAndSavesIt()
         {
             byte[] png = Png();
-            Reply reply = SiteHost.Start().Post("ImageProc/ImageFileInfo/ImageFileInfo_Process.aspx?use=gartefen", Part.File("file1", UniqueName() + ".png", png, "image/png"));
+            Reply reply = PostNamed("ImageProc/ImageFileInfo/ImageFileInfo_Process.aspx?use=gartefen", UniqueName() + ".png", png);
             Assert.Equal("200", Value(reply, "ImageWidth"));
             Assert.Equal("100", Value(reply, "ImageHeight"));
             Assert.Equal(png, File.ReadAllBytes(Value(reply, "Uploaded Path (Server)")));
 
-            Reply notImage = SiteHost.Start().Post("ImageProc/ImageFileInfo/ImageFileInfo_Process.aspx?use=gartefen", Part.File("file1", "fake.png", new byte[] { 1, 2, 3 }));
-            Assert.Contains("fake.png: Image File Type is mismatch", notImage.Text);
+            Reply notImage = SiteHost.Start().Post("ImageProc/ImageFileInfo/ImageFileInfo_Process.aspx?use=gartefen", Part.File("file1", "f&ke.png", new byte[] { 1, 2, 3 }));
+            Assert.Contains("f&amp;ke.png: Image File Type is mismatch", notImage.Text);
         }
 
         [Fact]

@@ -1,5 +1,8 @@
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
+using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -8,11 +11,23 @@ namespace GarbeRexNET.Tests
     public class UploadSampleTests
     {
         static readonly byte[] Jpeg = { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 4, 5 };
+        // A JPEG that decodes: RestrictFileTypes checks what the file is.
+        static readonly byte[] Photo = Encode(new Bitmap(4, 4));
+
+        static byte[] Encode(Bitmap bitmap)
+        {
+            using (bitmap)
+            using (var stream = new MemoryStream())
+            {
+                bitmap.Save(stream, ImageFormat.Jpeg);
+                return stream.ToArray();
+            }
+        }
 
         static string SavedPath(Reply reply)
         {
             Assert.True(reply.Status == 200, reply.Text);
-            return Regex.Match(reply.Text, @"Uploaded Path \(Server\) :(.*?)<br>").Groups[1].Value;
+            return WebUtility.HtmlDecode(Regex.Match(reply.Text, @"Uploaded Path \(Server\) :(.*?)<br>").Groups[1].Value);
         }
 
         static string UniqueName()
@@ -34,10 +49,12 @@ namespace GarbeRexNET.Tests
         public void EachUploadSampleSavesTheUploadedBytes(string page, string savedName)
         {
             var site = SiteHost.Start();
-            string name = UniqueName();
-            string path = SavedPath(site.Post(page, Part.File("file1", name, Jpeg, "image/jpeg")));
+            string name = "Q&A-" + UniqueName();
+            Reply reply = site.Post(page, Part.File("file1", name, Photo, "image/jpeg"));
+            Assert.Contains("(Client) :" + WebUtility.HtmlEncode(name) + "<br>", reply.Text);
+            string path = SavedPath(reply);
             Assert.Contains(savedName ?? name, Path.GetFileName(path));
-            Assert.Equal(Jpeg, File.ReadAllBytes(path));
+            Assert.Equal(Photo, File.ReadAllBytes(path));
         }
 
         [Fact]
@@ -60,6 +77,8 @@ namespace GarbeRexNET.Tests
             Assert.Contains("Sorry !! File size is too large", large.Text);
             Reply text = site.Post("RestrictFileTypes/RestrictFileTypes_process.aspx?use=gartefen", Part.File("file1", "notes.txt", Jpeg, "text/plain"));
             Assert.Contains("You can upload only .JPG or .GIF file", text.Text);
+            Reply declared = site.Post("RestrictFileTypes/RestrictFileTypes_process.aspx?use=gartefen", Part.File("file1", "notes.jpg", Jpeg, "image/jpeg"));
+            Assert.Contains("You can upload only .JPG or .GIF file", declared.Text);
         }
 
         [Fact]

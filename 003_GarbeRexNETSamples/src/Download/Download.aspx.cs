@@ -15,10 +15,12 @@ namespace GarbeRexNETSamples.Download
 		{
 			string strFileName = Request.QueryString["filename"];
 			string strFilePath = Request.QueryString["filepath"];
+			// Only a file in the folder the upload page saves to (the settings' defaultPath) is sent.
+			string strFolder = ((System.Collections.Hashtable)Context.GetSection("garberex.net/settings"))["defaultPath"] as string;
 
 			using(FileDownload fileDownload = new FileDownload())
 			{
-				fileDownload.Download(strFilePath, strFileName);
+				fileDownload.Download(System.IO.Path.Combine(strFolder, System.IO.Path.GetFileName(strFilePath)), strFileName);
 			}
 		}
 

@@ -19,11 +19,11 @@ namespace GarbeRexNETSamples.Download
 				string saveName = fileUpload.GetSingleFileElement().Save(new FileSaveOption(false));// get server path
 				Response.Write("<b>Upload successfully !!</b><br><br>");
 
-				Response.Write("LastSavedFileName(Server) :" + fileUpload.GetSingleFileElement().LastSavedFileName + "<br>");
-				Response.Write("Original Path (Client) :" + fileUpload.GetSingleFileElement().FullName + "<br>");
-				Response.Write("Uploaded Path (Server) :" + saveName + "<br>");//server path
+				Response.Write("LastSavedFileName(Server) :" + Server.HtmlEncode(fileUpload.GetSingleFileElement().LastSavedFileName) + "<br>");
+				Response.Write("Original Path (Client) :" + Server.HtmlEncode(fileUpload.GetSingleFileElement().FullName) + "<br>");
+				Response.Write("Uploaded Path (Server) :" + Server.HtmlEncode(saveName) + "<br>");//server path
 				Response.Write("File Length :" + fileUpload.GetSingleFileElement().FileLength + " byte(s)<br>");
-				Response.Write("File MimeType : </td><td>" + fileUpload.GetSingleFileElement().MimeType + "<br><br>");
+				Response.Write("File MimeType : </td><td>" + Server.HtmlEncode(fileUpload.GetSingleFileElement().MimeType) + "<br><br>");
 				Response.Write("<b><a href='download.aspx?filepath=" + Server.UrlEncode(saveName) + "&filename=" + Server.UrlEncode(fileUpload.GetSingleFileElement().FileName) +"'>DOWNLOAD DATA!!</a></b>");
 			}
 		}

@@ -27,29 +27,35 @@ namespace GarbeRexNETSamples.DownloadBlob
 			// 데이터베이스의 데이터를 가져오기 위해 Connection 개체를 선언
 			objOleDbConnection = new	System.Data.OleDb.OleDbConnection(strDBConn);
 			// 이미지 데이터를 데이터베이스에서 가져올 때 필요한 Connection 개체 생성 
-			objOleDbConnection.Open();// Connection을 열기
-			string strSQL = "SELECT filename, filesize, filedata FROM GARBEREX WHERE fileid = ?";// Fileid의 조건에 맞는 해당 이미지 데이터 생성
-			// 데이터셋 채우기 위한 명령 개체(Command Object) 만들기 
-			System.Data.OleDb.OleDbCommand objOleDbCommand = new System.Data.OleDb.OleDbCommand(strSQL, objOleDbConnection); 
-			objOleDbCommand.Parameters.Add("fileid", System.Data.OleDb.OleDbType.Integer).Value = strfileid;
-
-			//리턴 결과값을 SequentialAccess로 꺼내온다.
-			myDataReader = objOleDbCommand.ExecuteReader(CommandBehavior.SequentialAccess);
-
-			//리턴 결과값을 fileName에 읽어오고 데이터 리더를 닫는다
-			if(myDataReader.Read()) 
+			try
 			{
-				string strFileName	= myDataReader.GetString(0);
-				int nFileSize		= myDataReader.GetInt32(1);
+				objOleDbConnection.Open();// Connection을 열기
+				string strSQL = "SELECT filename, filesize, filedata FROM GARBEREX WHERE fileid = ?";// Fileid의 조건에 맞는 해당 이미지 데이터 생성
+				// 데이터셋 채우기 위한 명령 개체(Command Object) 만들기 
+				System.Data.OleDb.OleDbCommand objOleDbCommand = new System.Data.OleDb.OleDbCommand(strSQL, objOleDbConnection); 
+				objOleDbCommand.Parameters.Add("fileid", System.Data.OleDb.OleDbType.Integer).Value = strfileid;
 
-				using(FileDownload fileDownload = new FileDownload())				
+				//리턴 결과값을 SequentialAccess로 꺼내온다.
+				myDataReader = objOleDbCommand.ExecuteReader(CommandBehavior.SequentialAccess);
+
+				//리턴 결과값을 fileName에 읽어오고 데이터 리더를 닫는다
+				if(myDataReader.Read()) 
 				{
-					fileDownload.Download(myDataReader, 2, strFileName);
-				}
+					string strFileName	= myDataReader.GetString(0);
+					int nFileSize		= myDataReader.GetInt32(1);
 
+					using(FileDownload fileDownload = new FileDownload())				
+					{
+						fileDownload.Download(myDataReader, 2, strFileName);
+					}
+
+				}
 			}
-			myDataReader.Close();// 데이터 읽기의 끝을 표시한다
-			objOleDbConnection.Close();// DB 연결을 닫는다	
+			finally
+			{
+				if(myDataReader != null) myDataReader.Close();// 데이터 읽기의 끝을 표시한다
+				objOleDbConnection.Close();// DB 연결을 닫는다	
+			}
 
 		}
 

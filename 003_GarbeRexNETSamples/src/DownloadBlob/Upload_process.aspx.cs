@@ -13,6 +13,7 @@ namespace GarbeRexNETSamples.DownloadBlob
 {
 	public class Upload_process : System.Web.UI.Page
 	{
+		private static readonly object FileIdLock = new object();
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
@@ -26,42 +27,53 @@ namespace GarbeRexNETSamples.DownloadBlob
 					string strDBConn = @"Provider=Microsoft.Jet.OLEDB.4.0;Password="""";User ID=Admin;Data Source=C:\Program Files\Pridano\GarbeRex.NET Professional\NET1\Samples\GARBEREX.mdb";
 					objOleDbConnection = new	System.Data.OleDb.OleDbConnection(strDBConn);
 					// 이미지 데이터를 데이터베이스에 저장할 때 필요한 Connection 개체 생성 
-					objOleDbConnection.Open();				
-					// Connection을 엶 
-					string strSQL = "SELECT filename, filesize, filedata FROM GARBEREX";		
-					// 데이터셋 채우기 위한 명령 개체(Command Object) 만들기 
-					System.Data.OleDb.OleDbDataAdapter objSQLCommand = new System.Data.OleDb.OleDbDataAdapter(strSQL, objOleDbConnection); 
-					// ADO.NET 명령 개체 생성
-					objSQLCommand.InsertCommand = new System.Data.OleDb.OleDbCommand("INSERT INTO GARBEREX(filedata, filename, filesize) VALUES (?, ?, ?)",objOleDbConnection); 				
-					// 데이터 저장을 위한 파라미터 배열(parameterized CommandObject) 초기화
-					objSQLCommand.InsertCommand.Parameters.Add(new System.Data.OleDb.OleDbParameter("filedata", System.Data.OleDb.OleDbType.VarBinary, 0, "filedata"));// 입력할 컬럼의 파라미터 길이
-					objSQLCommand.InsertCommand.Parameters.Add(new System.Data.OleDb.OleDbParameter("filename", System.Data.OleDb.OleDbType.VarWChar, 50, "filename"));
-					objSQLCommand.InsertCommand.Parameters.Add(new System.Data.OleDb.OleDbParameter("filesize", System.Data.OleDb.OleDbType.Integer, 0, System.Data.ParameterDirection.Input, false, ((System.Byte)(10)), ((System.Byte)(0)), "filesize", DataRowVersion.Current, null));				
-					objSQLCommand.MissingSchemaAction = MissingSchemaAction.AddWithKey;// 없는 스키마는 허용한다
-					System.Data.DataSet objDataSet = new System.Data.DataSet ();// 새로금 DataSet을 초기화 
-					objSQLCommand.Fill(objDataSet);// DataAdapter에 명령을 채운다
-					System.Data.DataRow objDataRow = objDataSet.Tables[0].NewRow();// 테이블에 데이터로우(한줄)를 채운다.
-					objDataRow[0] = fileUpload.GetSingleFileElement().FileName;
-					objDataRow[1] = fileUpload.GetSingleFileElement().FileLength; 
-					objDataRow[2] = System.IO.File.ReadAllBytes(fileUpload.GetSingleFileElement().TempFilePath);
-					objDataSet.Tables[0].Rows.Add(objDataRow);// 데이터를 채운다.
-					// 업데이트된 데이터셋을 데이터베이스로 다시 반영하여 저장된다.
-					objSQLCommand.Update(objDataSet);// 데이터셋의 내용을 데이터베이스에 저장한다
-					// 데이터 저장이 정상적으로 처리되면 최대고유번호를 가져온다.
-					strSQL = "SELECT MAX(fileid) FROM GARBEREX"; // Database에 저장할 String
-					System.Data.OleDb.OleDbDataAdapter newobjSQLCommand = new System.Data.OleDb.OleDbDataAdapter(strSQL, objOleDbConnection); 
-					// 데이터셋 채우기 위한 명령 개체(Command Object) 만들기 
-					System.Data.DataSet newobjDataSet = new System.Data.DataSet ();
-					// 새로금 DataSet을 초기화 
-					newobjSQLCommand.Fill(newobjDataSet);// 데이터어댑터 명령을 채운다
-					string strFileid = newobjDataSet.Tables[0].Rows[0][0].ToString();//고유번호
-					Response.Write("<b>Upload successfully !!</b><br><br>");
-					Response.Write("Original Path (Client) : " + fileUpload.GetSingleFileElement().FullName + "<br>");
-					Response.Write("Uploaded Path (Server) : Database<br>");
-					Response.Write("File Length : " + fileUpload.GetSingleFileElement().FileLength + " byte(s)<br>");
-					Response.Write("File MimeType : " + fileUpload.GetSingleFileElement().MimeType + "<br>");
-					Response.Write("<b><a href='DownloadBlob.aspx?fileid=" + strFileid +"'>DOWNLOAD DATA!!</a></b>");
-					objOleDbConnection.Close();				
+					try
+					{
+						objOleDbConnection.Open();				
+						// Connection을 엶 
+						string strSQL = "SELECT filename, filesize, filedata FROM GARBEREX";		
+						// 데이터셋 채우기 위한 명령 개체(Command Object) 만들기 
+						System.Data.OleDb.OleDbDataAdapter objSQLCommand = new System.Data.OleDb.OleDbDataAdapter(strSQL, objOleDbConnection); 
+						// ADO.NET 명령 개체 생성
+						objSQLCommand.InsertCommand = new System.Data.OleDb.OleDbCommand("INSERT INTO GARBEREX(filedata, filename, filesize) VALUES (?, ?, ?)",objOleDbConnection); 				
+						// 데이터 저장을 위한 파라미터 배열(parameterized CommandObject) 초기화
+						objSQLCommand.InsertCommand.Parameters.Add(new System.Data.OleDb.OleDbParameter("filedata", System.Data.OleDb.OleDbType.VarBinary, 0, "filedata"));// 입력할 컬럼의 파라미터 길이
+						objSQLCommand.InsertCommand.Parameters.Add(new System.Data.OleDb.OleDbParameter("filename", System.Data.OleDb.OleDbType.VarWChar, 50, "filename"));
+						objSQLCommand.InsertCommand.Parameters.Add(new System.Data.OleDb.OleDbParameter("filesize", System.Data.OleDb.OleDbType.Integer, 0, System.Data.ParameterDirection.Input, false, ((System.Byte)(10)), ((System.Byte)(0)), "filesize", DataRowVersion.Current, null));				
+						objSQLCommand.MissingSchemaAction = MissingSchemaAction.AddWithKey;// 없는 스키마는 허용한다
+						System.Data.DataSet objDataSet = new System.Data.DataSet ();// 새로금 DataSet을 초기화 
+						objSQLCommand.Fill(objDataSet);// DataAdapter에 명령을 채운다
+						System.Data.DataRow objDataRow = objDataSet.Tables[0].NewRow();// 테이블에 데이터로우(한줄)를 채운다.
+						objDataRow[0] = fileUpload.GetSingleFileElement().FileName;
+						objDataRow[1] = fileUpload.GetSingleFileElement().FileLength; 
+						objDataRow[2] = System.IO.File.ReadAllBytes(fileUpload.GetSingleFileElement().TempFilePath);
+						objDataSet.Tables[0].Rows.Add(objDataRow);// 데이터를 채운다.
+						// 업데이트된 데이터셋을 데이터베이스로 다시 반영하여 저장된다.
+						// The row is added and its number read back as one step, so another upload's row is not taken for it.
+						string strFileid;
+						lock (FileIdLock)
+						{
+							objSQLCommand.Update(objDataSet);// 데이터셋의 내용을 데이터베이스에 저장한다
+							// 데이터 저장이 정상적으로 처리되면 최대고유번호를 가져온다.
+							strSQL = "SELECT MAX(fileid) FROM GARBEREX"; // Database에 저장할 String
+							System.Data.OleDb.OleDbDataAdapter newobjSQLCommand = new System.Data.OleDb.OleDbDataAdapter(strSQL, objOleDbConnection); 
+							// 데이터셋 채우기 위한 명령 개체(Command Object) 만들기 
+							System.Data.DataSet newobjDataSet = new System.Data.DataSet ();
+							// 새로금 DataSet을 초기화 
+							newobjSQLCommand.Fill(newobjDataSet);// 데이터어댑터 명령을 채운다
+							strFileid = newobjDataSet.Tables[0].Rows[0][0].ToString();//고유번호
+						}
+						Response.Write("<b>Upload successfully !!</b><br><br>");
+						Response.Write("Original Path (Client) : " + Server.HtmlEncode(fileUpload.GetSingleFileElement().FullName) + "<br>");
+						Response.Write("Uploaded Path (Server) : Database<br>");
+						Response.Write("File Length : " + fileUpload.GetSingleFileElement().FileLength + " byte(s)<br>");
+						Response.Write("File MimeType : " + Server.HtmlEncode(fileUpload.GetSingleFileElement().MimeType) + "<br>");
+						Response.Write("<b><a href='DownloadBlob.aspx?fileid=" + strFileid +"'>DOWNLOAD DATA!!</a></b>");
+					}
+					finally
+					{
+						objOleDbConnection.Close();				
+					}
 					// Connection 닫음 
 						
 				}

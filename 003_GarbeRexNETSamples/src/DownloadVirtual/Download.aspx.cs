@@ -18,7 +18,8 @@ namespace GarbeRexNETSamples.DownloadVirtual
 
 			using(FileDownload fileDownload = new FileDownload())
 			{
-				fileDownload.Download(strFilePath, strFileName);
+				// Only a file in the folder the upload page saves to (../DATA/) is sent.
+				fileDownload.Download("../DATA/" + System.IO.Path.GetFileName(strFilePath), strFileName);
 			}
 		}
 

@@ -2,7 +2,7 @@
 <html>
 <body>
 Transfer: <%= TransferSize %> MB of <%= TotalSize %> MB (<%= Percent %>%)<br>
-Time elapsed: <%= TimeElapsed %> s, time left: <%= TimeLeft %> s, <%= BytesPerSec %> MB/s<br>
+Time elapsed: <%= TimeElapsed %> s, time left: <%= TimeLeft %> s, <%= BytesPerSec %> bytes/s<br>
 Closed: <%= isUploadClosed %>
 </body>
 </html>

@@ -36,7 +36,7 @@ namespace GarbeRexNETSamples.NewProgress
 // Total Size
 				TotalSize = (int)Math.Round(prProgress.TotalSize / 1048576.0);
 // Bytes/S
-				BytesPerSec = (int)Math.Round(prProgress.BytesPerSec / 1048576.0);
+				BytesPerSec = prProgress.BytesPerSec;
 // Progress closed flag
 				isUploadClosed = prProgress.IsUploadClosed;
 			}

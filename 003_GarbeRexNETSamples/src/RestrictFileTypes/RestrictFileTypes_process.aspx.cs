@@ -16,10 +16,12 @@ namespace GarbeRexNETSamples.RestrictFileTypes {
 		{
             using (GarbeRex.NET.FileUpload fileupload = new GarbeRex.NET.FileUpload())
             {
-                //limit upload image file to *.JPG and *.GIF only
+                //limit upload image file to *.JPG and *.GIF only: the declared type and the decoded format
                 string mimetype = fileupload.GetFileElement("file1").MimeType;
+                System.Drawing.Imaging.ImageFormat format = fileupload.GetFileElement("file1").ImageFormat;
 
-                if ((mimetype == "image/pjpeg") || (mimetype == "image/jpeg") || (mimetype == "image/gif"))
+                if (((mimetype == "image/pjpeg") || (mimetype == "image/jpeg") || (mimetype == "image/gif"))
+                    && (System.Drawing.Imaging.ImageFormat.Jpeg.Equals(format) || System.Drawing.Imaging.ImageFormat.Gif.Equals(format)))
                 {
                     string fullfilename = fileupload.GetSingleFileElement().Save();
                     Response.Write("<b>Upload successfully !!</b><br><br>");

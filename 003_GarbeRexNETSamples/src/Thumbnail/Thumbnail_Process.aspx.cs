@@ -44,16 +44,16 @@ namespace GarbeRexNETSamples.Thumbnail
 					string strSavedName = System.IO.Path.GetFileName(strThumbnail_FilePath);
 	
 					Response.Write("<b>Upload successfully !!</b><br><br>");
-					Response.Write("Original Path (Client) :" + fileUpload.GetSingleFileElement().FullName + "<br>");
-					Response.Write("Uploaded Path (Server) :" + strThumbnail_FilePath + "<br>");//server path
+					Response.Write("Original Path (Client) :" + Server.HtmlEncode(fileUpload.GetSingleFileElement().FullName) + "<br>");
+					Response.Write("Uploaded Path (Server) :" + Server.HtmlEncode(strThumbnail_FilePath) + "<br>");//server path
 					Response.Write("File Length :" + fileUpload.GetSingleFileElement().FileLength + " byte(s)<br>");
-					Response.Write("File MimeType :" + fileUpload.GetSingleFileElement().MimeType + "<br>");
-					Response.Write("Saved File Name :" + strSavedName);
+					Response.Write("File MimeType :" + Server.HtmlEncode(fileUpload.GetSingleFileElement().MimeType) + "<br>");
+					Response.Write("Saved File Name :" + Server.HtmlEncode(strSavedName));
 				}
 				else
 				{
 					Response.Write("<b>Image File Mismatch!!</b><br><br>");
-					Response.Write(fileUpload.GetSingleFileElement().FileName + ": Image File Type is mismatch");
+					Response.Write(Server.HtmlEncode(fileUpload.GetSingleFileElement().FileName) + ": Image File Type is mismatch");
 				}
 			}
 		}

@@ -55,17 +55,17 @@ namespace GarbeRexNETSamples.WaterMark
 					string strSavedName = System.IO.Path.GetFileName(strTextWaterMark_FilePath);
 	
 					Response.Write("<b>Upload successfully !!</b><br><br>");
-					Response.Write("Original Path (Client) :" + fileUpload.GetSingleFileElement().FullName + "<br>");
-					Response.Write("Image WaterMark Uploaded Path (Server) :" + strImageWaterMark_FilePath + "<br>");//server path
-					Response.Write("Text WaterMark Uploaded Path (Server) :" + strTextWaterMark_FilePath + "<br>");//server path
+					Response.Write("Original Path (Client) :" + Server.HtmlEncode(fileUpload.GetSingleFileElement().FullName) + "<br>");
+					Response.Write("Image WaterMark Uploaded Path (Server) :" + Server.HtmlEncode(strImageWaterMark_FilePath) + "<br>");//server path
+					Response.Write("Text WaterMark Uploaded Path (Server) :" + Server.HtmlEncode(strTextWaterMark_FilePath) + "<br>");//server path
 					Response.Write("File Length :" + fileUpload.GetSingleFileElement().FileLength + " byte(s)<br>");
-					Response.Write("File MimeType :" + fileUpload.GetSingleFileElement().MimeType + "<br>");
-					Response.Write("Saved File Name :" + strSavedName + "<br>");
+					Response.Write("File MimeType :" + Server.HtmlEncode(fileUpload.GetSingleFileElement().MimeType) + "<br>");
+					Response.Write("Saved File Name :" + Server.HtmlEncode(strSavedName) + "<br>");
 				}
 				else
 				{
 					Response.Write("<b>Image File Mismatch!!</b><br><br>");
-					Response.Write(fileUpload.GetSingleFileElement().FileName + ": Image File Type is mismatch");
+					Response.Write(Server.HtmlEncode(fileUpload.GetSingleFileElement().FileName) + ": Image File Type is mismatch");
 				}
 			}
 		}

@@ -35,28 +35,28 @@ namespace GarbeRexNETSamples.ImageProc.ImageFileInfo
 					Response.Write("ImageHeight :" + ImageProcessing.Height + "<br>");
 					Response.Write("HorizontalResolution :" + ImageProcessing.HorizontalResolution + "dpi<br>");
 					Response.Write("VerticalResolution  :" + ImageProcessing.VerticalResolution + "dpi<br>");
-					Response.Write("MDDocumentName :" + metadata.GetTagString(ImageMetaDataPropertyTagIds.DocumentName) + "<br>");
-					Response.Write("MDImageDescription :" + metadata.GetTagString(ImageMetaDataPropertyTagIds.ImageDescription) + "<br>");
-					Response.Write("MDEquipMake :" + metadata.GetTagString(ImageMetaDataPropertyTagIds.EquipMake) + "<br>");
-					Response.Write("MDEquipModel :" + metadata.GetTagString(ImageMetaDataPropertyTagIds.EquipModel) + "<br>");
-					Response.Write("MDSoftwareUsed :" + metadata.GetTagString(ImageMetaDataPropertyTagIds.SoftwareUsed) + "<br>");
-					Response.Write("MDDateTime :" + metadata.GetTagString(ImageMetaDataPropertyTagIds.DateTime) + "<br>");
-					Response.Write("MDArtist :" + metadata.GetTagString(ImageMetaDataPropertyTagIds.Artist) + "<br>");
-					Response.Write("MDExifShutterSpeed :" + metadata.GetTagString(ImageMetaDataPropertyTagIds.ExifShutterSpeed) + "<br>");
-					Response.Write("MDExifExposureTime :" + metadata.GetTagString(ImageMetaDataPropertyTagIds.ExifExposureTime) + "<br>");
-					Response.Write("MDExifFNumber :" + metadata.GetTagString(ImageMetaDataPropertyTagIds.ExifFNumber) + "<br><br>");
+					Response.Write("MDDocumentName :" + Server.HtmlEncode(metadata.GetTagString(ImageMetaDataPropertyTagIds.DocumentName)) + "<br>");
+					Response.Write("MDImageDescription :" + Server.HtmlEncode(metadata.GetTagString(ImageMetaDataPropertyTagIds.ImageDescription)) + "<br>");
+					Response.Write("MDEquipMake :" + Server.HtmlEncode(metadata.GetTagString(ImageMetaDataPropertyTagIds.EquipMake)) + "<br>");
+					Response.Write("MDEquipModel :" + Server.HtmlEncode(metadata.GetTagString(ImageMetaDataPropertyTagIds.EquipModel)) + "<br>");
+					Response.Write("MDSoftwareUsed :" + Server.HtmlEncode(metadata.GetTagString(ImageMetaDataPropertyTagIds.SoftwareUsed)) + "<br>");
+					Response.Write("MDDateTime :" + Server.HtmlEncode(metadata.GetTagString(ImageMetaDataPropertyTagIds.DateTime)) + "<br>");
+					Response.Write("MDArtist :" + Server.HtmlEncode(metadata.GetTagString(ImageMetaDataPropertyTagIds.Artist)) + "<br>");
+					Response.Write("MDExifShutterSpeed :" + Server.HtmlEncode(metadata.GetTagString(ImageMetaDataPropertyTagIds.ExifShutterSpeed)) + "<br>");
+					Response.Write("MDExifExposureTime :" + Server.HtmlEncode(metadata.GetTagString(ImageMetaDataPropertyTagIds.ExifExposureTime)) + "<br>");
+					Response.Write("MDExifFNumber :" + Server.HtmlEncode(metadata.GetTagString(ImageMetaDataPropertyTagIds.ExifFNumber)) + "<br><br>");
 
 					string saveName = fileUpload.GetSingleFileElement().Save();
 					Response.Write("<b>File Upload Information</b><br>");
-					Response.Write("Original Path (Client) :" + fileUpload.GetSingleFileElement().FullName + "<br>");
-					Response.Write("Uploaded Path (Server) :" + saveName + "<br>");//server path
+					Response.Write("Original Path (Client) :" + Server.HtmlEncode(fileUpload.GetSingleFileElement().FullName) + "<br>");
+					Response.Write("Uploaded Path (Server) :" + Server.HtmlEncode(saveName) + "<br>");//server path
 					Response.Write("File Length :" + fileUpload.GetSingleFileElement().FileLength + " byte(s)<br>");
-					Response.Write("File MimeType :" + fileUpload.GetSingleFileElement().MimeType + "<br>");
+					Response.Write("File MimeType :" + Server.HtmlEncode(fileUpload.GetSingleFileElement().MimeType) + "<br>");
 				}
 				else
 				{
 					Response.Write("<b>Image File Mismatch!!</b><br><br>");
-					Response.Write(fileUpload.GetSingleFileElement().FileName + ": Image File Type is mismatch");
+					Response.Write(Server.HtmlEncode(fileUpload.GetSingleFileElement().FileName) + ": Image File Type is mismatch");
 				}
 			}
 		}

@@ -18,11 +18,11 @@ namespace GarbeRexNETSamples.ProgressBar.Progress
 			{
 				string saveName = fileUpload.GetSingleFileElement().Save();
 				Response.Write("<b>Upload successfully !!</b><br><br>");
-				Response.Write("LastSavedFileName(Server) :" + fileUpload.GetSingleFileElement().LastSavedFileName + "<br>");
-				Response.Write("Original Path (Client) :" + fileUpload.GetSingleFileElement().FullName + "<br>");
-				Response.Write("Uploaded Path (Server) :" + saveName + "<br>");
+				Response.Write("LastSavedFileName(Server) :" + Server.HtmlEncode(fileUpload.GetSingleFileElement().LastSavedFileName) + "<br>");
+				Response.Write("Original Path (Client) :" + Server.HtmlEncode(fileUpload.GetSingleFileElement().FullName) + "<br>");
+				Response.Write("Uploaded Path (Server) :" + Server.HtmlEncode(saveName) + "<br>");
 				Response.Write("File Length :" + fileUpload.GetSingleFileElement().FileLength + " byte(s)<br>");
-				Response.Write("File MimeType : </td><td>" + fileUpload.GetSingleFileElement().MimeType );
+				Response.Write("File MimeType : </td><td>" + Server.HtmlEncode(fileUpload.GetSingleFileElement().MimeType) );
 			}
 		}
 
