@@ -114,7 +114,7 @@ namespace GarbeRex.NET
             string tempValue = null;
             long longTemp = 0;
             int intTemp = 0;
-            bool booleanTmep = false;
+            bool booleanTemp = false;
             Func<string, string> mapPath = HostingEnvironment.MapPath;
             // 2.1. settings section
             Hashtable automationSettings = app.Context.GetSection("garberex.net/settings") as Hashtable;
@@ -218,9 +218,9 @@ namespace GarbeRex.NET
                 // default
                 env.PermittedEmptyExtension = true;
             }
-            else if (bool.TryParse(tempValue, out booleanTmep))
+            else if (bool.TryParse(tempValue, out booleanTemp))
             {
-                env.PermittedEmptyExtension = booleanTmep;
+                env.PermittedEmptyExtension = booleanTemp;
             }
             else
             {
@@ -267,9 +267,9 @@ namespace GarbeRex.NET
                 // default
                 env.IsCompact = false;
             }
-            else if (bool.TryParse(tempValue, out booleanTmep))
+            else if (bool.TryParse(tempValue, out booleanTemp))
             {
-                env.IsCompact = booleanTmep;
+                env.IsCompact = booleanTemp;
             }
             else
             {
@@ -314,9 +314,9 @@ namespace GarbeRex.NET
                 // default
                 env.EnableCleaner = false;
             }
-            else if (bool.TryParse(tempValue, out booleanTmep))
+            else if (bool.TryParse(tempValue, out booleanTemp))
             {
-                env.EnableCleaner = booleanTmep;
+                env.EnableCleaner = booleanTemp;
             }
             else
             {

@@ -12,7 +12,7 @@ namespace GarbeRex.NET.Filter
     {
         private string[] names;
         private string filename;
-        private bool allowEmtpyExt;
+        private bool allowEmptyExt;
         private FilterAction action;
         private FilterActionStatus status;
         private IFileUploadFilter filter;
@@ -21,7 +21,7 @@ namespace GarbeRex.NET.Filter
         {
             this.names = permittedExts;
             this.action = action;
-            this.allowEmtpyExt = permittedEmptyExt;
+            this.allowEmptyExt = permittedEmptyExt;
             this.status = FilterActionStatus.NoAction;
             this.filter = filter;
         }
@@ -48,7 +48,7 @@ namespace GarbeRex.NET.Filter
             this.filename = (upInfo.Current as IFileManagement).FileName;
             // Path.GetExtension includes the leading dot, so permitted entries must be written
             // with the dot, for example ".jpg".
-            this.status = this.AvailableExtension(this.names, allowEmtpyExt, Path.GetExtension(filename)) ? FilterActionStatus.NoAction : FilterActionStatus.Filtered;
+            this.status = this.AvailableExtension(this.names, allowEmptyExt, Path.GetExtension(filename)) ? FilterActionStatus.NoAction : FilterActionStatus.Filtered;
 
             // In extension attaching mode a blocked file fails at once, whatever the configured
             // action.
@@ -79,25 +79,25 @@ namespace GarbeRex.NET.Filter
             }
         }
 
-        private bool AvailableExtension(string[] permitted, bool permittedEmtpyExt, string source)
+        private bool AvailableExtension(string[] permitted, bool permittedEmptyExt, string source)
         {
             if (source == null)
             {
                 return false;
             }
             
-            if (permittedEmtpyExt && source.Length == 0)
+            if (permittedEmptyExt && source.Length == 0)
             {
                 return true;
             }
 
-            if (!permittedEmtpyExt && source.Length == 0)
+            if (!permittedEmptyExt && source.Length == 0)
             {
                 return false;
             }
 
             // A null or empty list permits every non-empty extension. An empty extension depends
-            // only on permittedEmtpyExt.
+            // only on permittedEmptyExt.
             if (permitted == null || permitted.Length == 0)
             {
                 return true;
