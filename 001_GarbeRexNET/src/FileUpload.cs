@@ -38,13 +38,13 @@ namespace GarbeRex.NET
             // Both items are placed in HttpContext.Items earlier in the pipeline; without them
             // nothing can be read, so construction fails rather than returning a half-built
             // object.
-            Environment = HttpContext.Current.Items["GARBEREXNET_ENVIRONMENT_KEY"] as DXTEnvironment;
+            Environment = HttpContext.Current.Items[GCs.GARTEFEN_ENV_KEY] as DXTEnvironment;
             if (Environment == null)
             {
                 throw new GarbeRexException("[DEXTNET.FileUpload#constructor] The current request is not passing through the MultipartProcessor instance of the GarbeRex.NET.FileUploadMonitorModule. Please check the query string of the request URL if used 'use=gartefen' or make sure the httpModule section exist correctly in web.config.");
             }
 
-            Collection = HttpContext.Current.Items["GARBEREXNET_COLLECTION_KEY"] as MultipartCollection;
+            Collection = HttpContext.Current.Items[GCs.GARTEFEN_COL_KEY] as MultipartCollection;
             if (Collection == null)
             {
                 throw new GarbeRexException("[DEXTNET.FileUpload#constructor] The current request is not passing through the MultipartProcessor instance of the GarbeRex.NET.FileUploadMonitorModule. Please check the query string of the request URL if used 'use=gartefen' or make sure the httpModule section exist correctly in web.config.");

@@ -155,7 +155,7 @@ namespace GarbeRex.NET
             if (tempValue == null)
             {
                 // default
-                env.UploadTimeout = 3600;
+                env.UploadTimeout = GCs.DEF_UPLOAD_TIMEOUT;
             }
             else if (int.TryParse(tempValue, out intTemp))
             {
@@ -170,7 +170,7 @@ namespace GarbeRex.NET
             if (tempValue == null)
             {
                 // default
-                env.MaxFileLength = -1;
+                env.MaxFileLength = GCs.DEF_FILESIZE_LIMIT;
             }
             else if (long.TryParse(tempValue, out longTemp))
             {
@@ -185,7 +185,7 @@ namespace GarbeRex.NET
             if (tempValue == null)
             {
                 // default
-                env.MaxTotalLength = -1;
+                env.MaxTotalLength = GCs.DEF_FILESIZE_LIMIT;
             }
             else if (long.TryParse(tempValue, out longTemp))
             {
@@ -280,7 +280,7 @@ namespace GarbeRex.NET
             if (tempValue == null)
             {
                 // default
-                env.CleanerIntervalTime = 1.0 * 60 * 1000;
+                env.CleanerIntervalTime = GCs.DEF_CLEANER_INTERVAL;
             }
             else if (int.TryParse(tempValue, out intTemp))
             {
@@ -296,7 +296,7 @@ namespace GarbeRex.NET
             if (tempValue == null)
             {
                 // default
-                env.TimeAgoForCleaning = 24;
+                env.TimeAgoForCleaning = GCs.DEF_TIMEAGO_CLEANING;
             }
             else if (int.TryParse(tempValue, out intTemp))
             {
@@ -412,15 +412,15 @@ namespace GarbeRex.NET
                             GARTEFENUtil.TryToDeleteFile(parseResult.Extension.MetaFilePath, 5);
                             // handling upload
                             // using common key.
-                            application.Context.Items.Add("GARBEREXNET_ENVIRONMENT_KEY", environment);
-                            application.Context.Items.Add("GARBEREXNET_COLLECTION_KEY", parseResult.Fields);
+                            application.Context.Items.Add(GCs.GARTEFEN_ENV_KEY, environment);
+                            application.Context.Items.Add(GCs.GARTEFEN_COL_KEY, parseResult.Fields);
                             break;
                     }
                 }
                 else
                 {
-                    application.Context.Items.Add("GARBEREXNET_ENVIRONMENT_KEY", environment);
-                    application.Context.Items.Add("GARBEREXNET_COLLECTION_KEY", parseResult.Fields);
+                    application.Context.Items.Add(GCs.GARTEFEN_ENV_KEY, environment);
+                    application.Context.Items.Add(GCs.GARTEFEN_COL_KEY, parseResult.Fields);
                 }
             }
             catch (GarbeRexException)

@@ -412,8 +412,8 @@ namespace GarbeRex.NET
 
         public static FileInfo GetFileInfoForObfuscation(DirectoryInfo directory, String tempFileNameWithoutExt, String fileExtensionName, String prefix, bool keepExtensionName = false)
         {
-            if(tempFileNameWithoutExt.StartsWith("GARTEFEN-"))
-                tempFileNameWithoutExt = tempFileNameWithoutExt.Substring("GARTEFEN-".Length);
+            if(tempFileNameWithoutExt.StartsWith(GCs.TEMP_PREFIX))
+                tempFileNameWithoutExt = tempFileNameWithoutExt.Substring(GCs.TEMP_PREFIX.Length);
             tempFileNameWithoutExt = tempFileNameWithoutExt.Replace("-", string.Empty);
 
             if(!keepExtensionName)

@@ -232,7 +232,7 @@ namespace GarbeRex.NET
         {
             if (PreloadedLength > 0)
             {
-                GARTEFENUtil.LogLine("GARTEFEN-DEBUG", "GARTEFEN Upload Preloaded Length = " + PreloadedLength);
+                GARTEFENUtil.LogLine(GCs.DEBUG_CATEGORY, "GARTEFEN Upload Preloaded Length = " + PreloadedLength);
                 // PreloadedLength decreases as bytes are served, so this branch ends once the
                 // whole preloaded array has been handed out.
                 var length = Math.Min(CachePreloaded.Length - PreloadedIndex, size);

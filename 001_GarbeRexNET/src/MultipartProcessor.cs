@@ -52,7 +52,7 @@ namespace GarbeRex.NET
             bool isLine = false;
             string line = null;
             int count = 0;
-            byte[] buffer = new byte[8192];
+            byte[] buffer = new byte[GCs.REQUEST_BUFFER_SIZE];
             FileUploadInfo info = new FileUploadInfo();
             Dictionary<string, string> dictForm = null;
             IFileUploadFilter filter = null;            
@@ -68,7 +68,7 @@ namespace GarbeRex.NET
                     if (!inout.HasEntityBody) return info;
                     #endregion
                     #region ALL ELEMENTS
-                    while ((count = inout.ReadUntilCRLF(buffer, 8192, out isLine)) > 0)
+                    while ((count = inout.ReadUntilCRLF(buffer, GCs.REQUEST_BUFFER_SIZE, out isLine)) > 0)
                     {
                         #region CONTINUE READING
                         inout.WriteEntityBody(buffer, 0, count);
@@ -80,7 +80,7 @@ namespace GarbeRex.NET
                             line = this.Environment.CharEncoding.GetString(buffer, 0, count);
                             GARTEFENUtil.Log(line);
                             #region CHECK CONTENTS-DISPOSITION
-                            if (line.StartsWith("Content-Disposition: form-data;"))
+                            if (line.StartsWith(GCs.CONTENT_DISPOSITION))
                             {
                                 dictForm = ParseContentDisposition(line);
                                 if (!dictForm.ContainsKey("filename"))
@@ -208,7 +208,7 @@ namespace GarbeRex.NET
             int length = 0;
 
             // SECOND HEADER READING
-            byte[] buffer = new byte[8192];
+            byte[] buffer = new byte[GCs.REQUEST_BUFFER_SIZE];
 
             // STRING ELEMENT
             StringElement element = new StringElement(this.Environment) { Name = disposition["name"] };
@@ -222,7 +222,7 @@ namespace GarbeRex.NET
             while (failSafe > 0)
             {
                 #region READ CONTENT
-                length = inout.ReadUntilCRLF(buffer, 8192, out isLine);
+                length = inout.ReadUntilCRLF(buffer, GCs.REQUEST_BUFFER_SIZE, out isLine);
                 inout.WriteEntityBody(buffer, 0, length);       // Remain ouput per each "CRLF"
                 failSafe--;
                 #endregion
@@ -250,7 +250,7 @@ namespace GarbeRex.NET
             #region READ CONTENTS
             using (MemoryStream ms = new MemoryStream())
             {
-                while ((length = inout.ReadUntilBoundary(buffer, 8192, out isBoundary, out count)) > 0)
+                while ((length = inout.ReadUntilBoundary(buffer, GCs.REQUEST_BUFFER_SIZE, out isBoundary, out count)) > 0)
                 {
                     inout.WriteEntityBody(buffer, 0, length);           // Remain Output of CONTENT
                     ms.Write(buffer, 0, isBoundary ? (length - count) : length);
@@ -270,7 +270,7 @@ namespace GarbeRex.NET
             #endregion
 
             #region WORK EXTENSION FIELD
-            if (element.Name.Equals("GARTEFEN_EXTENSION_ACTION"))
+            if (element.Name.Equals(GCs.GARTEFEN_EXTENSION_ACTION))
             {
                 info.IsExtensionMode = true;
                 info.Extension = WorkExtension(element.Value);
@@ -319,7 +319,7 @@ namespace GarbeRex.NET
             int totalLength = 0;
 
             // SECOND HEADER READING
-            byte[] buffer = new byte[8192];
+            byte[] buffer = new byte[GCs.REQUEST_BUFFER_SIZE];
 
             // PURE FILE NAME
             string fileName = Path.GetFileName(disposition["filename"]);
@@ -355,7 +355,7 @@ namespace GarbeRex.NET
             while (failSafe > 0)
             {
                 #region READ CONTENT
-                length = inout.ReadUntilCRLF(buffer, 8192, out isCRLF);
+                length = inout.ReadUntilCRLF(buffer, GCs.REQUEST_BUFFER_SIZE, out isCRLF);
                 inout.WriteEntityBody(buffer, 0, length);
                 failSafe--;
                 #endregion
@@ -396,10 +396,10 @@ namespace GarbeRex.NET
                 element.FileLength = -1;
                 element.OriginalFileLength = -1;
                 // 선택되지 않았음.
-                length = inout.ReadUntilCRLF(buffer, 8192, out isCRLF);     // CRLF
+                length = inout.ReadUntilCRLF(buffer, GCs.REQUEST_BUFFER_SIZE, out isCRLF);     // CRLF
                 inout.WriteEntityBody(buffer, 0, length);
                 GARTEFENUtil.Log(buffer, 0, length, this.Environment.CharEncoding);
-                length = inout.ReadUntilCRLF(buffer, 8192, out isCRLF);     // BOUNDARY
+                length = inout.ReadUntilCRLF(buffer, GCs.REQUEST_BUFFER_SIZE, out isCRLF);     // BOUNDARY
                 inout.WriteEntityBody(buffer, 0, length);
                 GARTEFENUtil.Log(buffer, 0, length, this.Environment.CharEncoding);
             }
@@ -427,7 +427,7 @@ namespace GarbeRex.NET
                     }
                     tempFilePath = Path.Combine(
                                     this.Environment.TempRepository,
-                                    "GARTEFEN-" + Guid.NewGuid().ToString("D") + ".tmp");
+                                    GCs.TEMP_PREFIX + Guid.NewGuid().ToString("D") + GCs.TEMP_EXTENSION);
                     if (File.Exists(tempFilePath))
                     {
                         throw new GarbeRexMultipartParseException("[DEXTNET.MultipartProcessor.ParseFileField] " +
@@ -460,7 +460,7 @@ namespace GarbeRex.NET
                         #endregion
 
                         #region FILE INPUT/OUPUT PROCESSING                        
-                        length = inout.ReadUntilBoundary(buffer, 8192, out isBoundary, out count);
+                        length = inout.ReadUntilBoundary(buffer, GCs.REQUEST_BUFFER_SIZE, out isBoundary, out count);
                         totalLength = isBoundary ? (length - count) : length;
                         filter.Write(buffer, 0, totalLength);
                         tempSize += totalLength;
@@ -632,31 +632,31 @@ namespace GarbeRex.NET
                     name = tokens[0];
                     value = tokens.Length == 2 ? tokens[1].Trim() : "";
 
-                    if (name.Equals("type") && value.Equals("preparing"))           // STATUS
+                    if (name.Equals(GCs.GARTEFEN_EXTENSION_ACTION_TYPE) && value.Equals(GCs.GARTEFEN_EXTENSION_ACTION_TYPE_PREPARING))           // STATUS
                     {
                         info.Action = ExtensionActionType.Preparing;
                     }
-                    else if (name.Equals("type") && value.Equals("attaching"))      // RESUME
+                    else if (name.Equals(GCs.GARTEFEN_EXTENSION_ACTION_TYPE) && value.Equals(GCs.GARTEFEN_EXTENSION_ACTION_TYPE_ATTACHING))      // RESUME
                     {
                         info.Action = ExtensionActionType.Attaching;
                     }
-                    else if (name.Equals("key"))                                     // key
+                    else if (name.Equals(GCs.GARTEFEN_EXTENSION_ACTION_KEY))                                     // key
                     {
                         info.Key = value;                        
                     }
-                    else if (name.Equals("name"))                                    // name
+                    else if (name.Equals(GCs.GARTEFEN_EXTENSION_ACTION_NAME))                                    // name
                     {
                         info.Filename = value;
                     }
-                    else if (name.Equals("local"))                                   // local
+                    else if (name.Equals(GCs.GARTEFEN_EXTENSION_ACTION_LOCAL))                                   // local
                     {
                         info.RemotePath = value;
                     }
-                    else if (name.Equals("size"))                                    // size
+                    else if (name.Equals(GCs.GARTEFEN_EXTENSION_ACTION_SIZE))                                    // size
                     {
                         info.FileSize = Convert.ToInt64(value);
                     }
-                    else if (name.Equals("modified"))                                   // modified
+                    else if (name.Equals(GCs.GARTEFEN_EXTENSION_ACTION_MODIFIED))                                   // modified
                     {
                         info.Modified = value;
                     }
@@ -700,7 +700,7 @@ namespace GarbeRex.NET
                 }
                 FileInfo tempFI = new FileInfo(Path.Combine(
                                     this.Environment.TempRepository,
-                                    "GARTEFEN-" + Guid.NewGuid().ToString("D") + ".tmp"));
+                                    GCs.TEMP_PREFIX + Guid.NewGuid().ToString("D") + GCs.TEMP_EXTENSION));
                 if (tempFI.Exists)
                 {
                     throw new GarbeRexMultipartParseException(string.Format("[DEXTNET.MultipartProcessor.MakeNewPreparingStatus] " +
@@ -709,7 +709,7 @@ namespace GarbeRex.NET
                 tempFI.Create().Close();
                 #endregion
                 #region MAKE TEMPORARY META INFORMATION FILE
-                FileInfo metaFI = new FileInfo(tempFI.FullName + ".EXTENSION");
+                FileInfo metaFI = new FileInfo(tempFI.FullName + GCs.GARTEFEN_EXTENSION_META_SUFFIX);
                 tempFI.Refresh();
                 #endregion
                 return new ExtensionInfo()
@@ -817,7 +817,7 @@ namespace GarbeRex.NET
             {
                 GARTEFENUtil.LogLine(string.Format("HttpWorkderRequest name = {0}", type.FullName));
                 #region WHEN ISAPI
-                if (string.Compare(type.FullName, "System.Web.Hosting.ISAPIWorkerRequest", StringComparison.InvariantCultureIgnoreCase) == 0)
+                if (string.Compare(type.FullName, GCs.HTTP_WORKER_REQUEST_NAME_ISAPI, StringComparison.InvariantCultureIgnoreCase) == 0)
                 {
                     type.GetField("_contentAvailLength", flags).SetValue(wr, (int)len);
                     type.GetField("_contentTotalLength", flags).SetValue(wr, (int)len);
@@ -829,7 +829,7 @@ namespace GarbeRex.NET
                 }
                 #endregion
                 #region WHEN IIS7WORKERREQUEST
-                else if (string.Compare(type.FullName, "System.Web.Hosting.IIS7WorkerRequest", StringComparison.InvariantCultureIgnoreCase) == 0)
+                else if (string.Compare(type.FullName, GCs.HTTP_WORKER_REQUEST_NAME_IIS7, StringComparison.InvariantCultureIgnoreCase) == 0)
                 {
                     GarbeRexWorkerRequest braretiaWr = new GarbeRexWorkerRequest(wr, entity);
                     flags = BindingFlags.Instance | BindingFlags.NonPublic;
@@ -851,7 +851,7 @@ namespace GarbeRex.NET
                 }
                 #endregion
                 #region WHEN CASSINI
-                else if (string.Compare(type.FullName, "Microsoft.VisualStudio.WebHost.Request", StringComparison.InvariantCultureIgnoreCase) == 0)
+                else if (string.Compare(type.FullName, GCs.HTTP_WORKER_REQUEST_NAME_VSHOST, StringComparison.InvariantCultureIgnoreCase) == 0)
                 {
                     type.GetField("_contentLength", flags).SetValue(wr, (int)len);
                     type.GetField("_preloadedContent", flags).SetValue(wr, entity);
@@ -919,7 +919,7 @@ namespace GarbeRex.NET
         private bool IsContentTypeFormHeader(string source)
         {
             if (source == null) return false;
-            return source.IndexOf("Content-Type: ") == 0;
+            return source.IndexOf(GCs.CONTENT_DISPOSITION_CONTENTTYPE) == 0;
         }
 
         private string[] DivideHeaderValuePart(string source)
