@@ -95,13 +95,13 @@ namespace GarbeRex.NET
 
 					step					= 1;
 					segment.Extension		= Encoding.UTF8.GetString(buffer, step, buffer[0]);
-					step					+= (int)buffer[0];
-					segment.IsChecked		= (buffer[step++] == 0x01 ? true : false);
+					step					+= buffer[0];
+					segment.IsChecked		= buffer[step++] == 0x01;
 					segment.Method			= buffer[step++];
 					segment.Offset			= GARTEFENUtil.ConvertBigEndianToInt64(buffer, step);
 					
 					step					+= 8;
-					segment.Length			= (int)buffer[step++];
+					segment.Length			= buffer[step++];
 
 					segment.Hexes			= new byte[segment.Length];
 					Buffer.BlockCopy(buffer, step, segment.Hexes, 0, segment.Length);
@@ -162,13 +162,13 @@ namespace GarbeRex.NET
 
 					step					= 1;
 					segment.Extension		= Encoding.UTF8.GetString(buffer, step, buffer[0]);
-					step					+= (int)buffer[0];
-					segment.IsChecked		= (buffer[step++] == 0x01 ? true : false);
+					step					+= buffer[0];
+					segment.IsChecked		= buffer[step++] == 0x01;
 					segment.Method			= buffer[step++];
 					segment.Offset			= GARTEFENUtil.ConvertBigEndianToInt64(buffer, step);
 					
 					step					+= 8;
-					segment.Length			= (int)buffer[step++];
+					segment.Length			= buffer[step++];
 
 					segment.Hexes			= new byte[segment.Length];
 					Buffer.BlockCopy(buffer, step, segment.Hexes, 0, segment.Length);

@@ -24,22 +24,22 @@ namespace GarbeRex.NET
 			{
 				if (outputSize.Width > 0 && outputSize.Height > 0)
 				{
-					dstWidth = (double)(source.Width * (double)outputSize.Width / 100.0);
-					dstHeight = (double)(source.Height * (double)outputSize.Height / 100.0);
+					dstWidth = source.Width * (double)outputSize.Width / 100.0;
+					dstHeight = source.Height * (double)outputSize.Height / 100.0;
 				}
 				else if (outputSize.Width > 0 && outputSize.Height == 0)
 				{
-					dstWidth = (double)(source.Width * (double)outputSize.Width / 100.0);
+					dstWidth = source.Width * (double)outputSize.Width / 100.0;
 					// e.g. 50% of an 800x600 source with Height 0 and aspect preserved gives
 					// 400x300.
 					dstHeight = isPreserveAspectRatio ?
-						dstWidth * source.Height / source.Width : (double)source.Height;
+						dstWidth * source.Height / source.Width : source.Height;
 				}
 				else if(outputSize.Height > 0 && outputSize.Width == 0)
 				{
-					dstHeight = (double)(source.Height * (double)outputSize.Height / 100.0);
+					dstHeight = source.Height * (double)outputSize.Height / 100.0;
 					dstWidth = isPreserveAspectRatio ?
-						dstHeight * source.Width / source.Height : (double)source.Width;
+						dstHeight * source.Width / source.Height : source.Width;
 				}
 				else if (outputSize.Width == 0 && outputSize.Height == 0)
 				{
@@ -111,8 +111,8 @@ namespace GarbeRex.NET
 					"should be positive number.");
 			}
 
-			widthRatio = (double)source.Width / (double)frameSize.Width;
-			heightRatio = (double)source.Height / (double)frameSize.Height;
+			widthRatio = (double)source.Width / frameSize.Width;
+			heightRatio = (double)source.Height / frameSize.Height;
 
 			switch (fit)
 			{
