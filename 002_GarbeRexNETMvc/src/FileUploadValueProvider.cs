@@ -22,7 +22,7 @@ namespace GarbeRex.NET.Mvc
 		private static Dictionary<string, HttpPostedFileBase[]> GetFileDictionary(System.Web.Mvc.ControllerContext controllerContext)
 		{
 			MultipartCollection multipartCollection =
-				controllerContext.HttpContext.Items["GARBEREXNET_COLLECTION_KEY"] as MultipartCollection;
+				controllerContext.HttpContext.Items[GCs.GARTEFEN_COL_KEY] as MultipartCollection;
 			// Falls back to the standard Request.Files when the upload module did not process the
 			// request.
 			if(multipartCollection == null)
@@ -53,12 +53,10 @@ namespace GarbeRex.NET.Mvc
 			}
 			List<KeyValuePair<string, HttpPostedFileBase>> mapping =
 				new List<KeyValuePair<string, HttpPostedFileBase>>();
-			HttpPostedFileBase posted = null;
 			mc.FileElements.ForEach(el =>
 				{
-					posted = GARTEFENFileWrapperBinder.ChooseFileOrNull(el);
 					// Null entries are kept so array positions still match the posted file inputs.
-					mapping.Add(new KeyValuePair<string, HttpPostedFileBase>(el.Name, posted));
+					mapping.Add(new KeyValuePair<string, HttpPostedFileBase>(el.Name, GARTEFENFileWrapperBinder.ChooseFileOrNull(el)));
 				});
 			return ListToMap(mapping);
 		}

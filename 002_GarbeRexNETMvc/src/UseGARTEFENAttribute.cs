@@ -25,7 +25,7 @@ namespace GarbeRex.NET.Mvc
 		public void OnActionExecuted(ActionExecutedContext filterContext)
 		{
 			MultipartCollection multipartCollection =
-				filterContext.HttpContext.Items["GARBEREXNET_COLLECTION_KEY"] as MultipartCollection;
+				filterContext.HttpContext.Items[GCs.GARTEFEN_COL_KEY] as MultipartCollection;
 			if(multipartCollection != null && this.WillRemoveWhenExecuted)
 			{
 				foreach(FileElement element in multipartCollection.FileElements)
@@ -72,7 +72,7 @@ namespace GarbeRex.NET.Mvc
 			}
 			// The collection is put in Items by the upload module; without it the upload was never
 			// captured.
-			if(!filterContext.HttpContext.Items.Contains("GARBEREXNET_COLLECTION_KEY"))
+			if(!filterContext.HttpContext.Items.Contains(GCs.GARTEFEN_COL_KEY))
 			{
 				filterContext.Result =
 					new HttpStatusCodeResult(HttpStatusCode.BadRequest,
