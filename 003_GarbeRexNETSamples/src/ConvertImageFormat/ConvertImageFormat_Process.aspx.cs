@@ -33,8 +33,6 @@ namespace GarbeRexNETSamples.ConvertImageFormat
 					else
 						strFileName = fileUpload.GetSingleFileElement().FileName;
 
-					bool IsSavedVirtualPath = false;
-
 					string strTemp_FilePath =	fileUpload.GetSingleFileElement().TempFilePath;
 
 					//이미지포멧을 변환하여 저장합니다.

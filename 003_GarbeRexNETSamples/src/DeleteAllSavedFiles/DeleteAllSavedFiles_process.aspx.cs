@@ -18,7 +18,7 @@ namespace GarbeRexNETSamples.DeleteAllSavedFiles
 			
 			try 
 			{		
-				string saveName = fileUpload.GetSingleFileElement().Save();
+				fileUpload.GetSingleFileElement().Save();
 				Response.Write("<b>Upload successfully !!</b><br><br>");
 				throw new Exception ("Error Test!!! Don't worry!! It's simmulation");
 

@@ -33,7 +33,6 @@ namespace GarbeRexNETSamples.Thumbnail
 						strFileName = fileUpload.GetSingleFileElement().FileName;
 					int nWidth = fileUpload.GetSingleFileElement().ImageWidth / 10;
 					int nHeight = fileUpload.GetSingleFileElement().ImageHeight / 10;
-					bool IsSavedVirtualPath = false;
 
 					string strTemp_FilePath =	fileUpload.GetSingleFileElement().TempFilePath;
 
