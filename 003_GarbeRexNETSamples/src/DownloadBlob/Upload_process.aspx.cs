@@ -33,16 +33,16 @@ namespace GarbeRexNETSamples.DownloadBlob
 						// Connection을 엶 
 						string strSQL = "SELECT filename, filesize, filedata FROM GARBEREX";		
 						// 데이터셋 채우기 위한 명령 개체(Command Object) 만들기 
-						System.Data.OleDb.OleDbDataAdapter objSQLCommand = new System.Data.OleDb.OleDbDataAdapter(strSQL, objOleDbConnection); 
+						System.Data.OleDb.OleDbDataAdapter objDataAdapter = new System.Data.OleDb.OleDbDataAdapter(strSQL, objOleDbConnection); 
 						// ADO.NET 명령 개체 생성
-						objSQLCommand.InsertCommand = new System.Data.OleDb.OleDbCommand("INSERT INTO GARBEREX(filedata, filename, filesize) VALUES (?, ?, ?)",objOleDbConnection); 				
+						objDataAdapter.InsertCommand = new System.Data.OleDb.OleDbCommand("INSERT INTO GARBEREX(filedata, filename, filesize) VALUES (?, ?, ?)",objOleDbConnection); 				
 						// 데이터 저장을 위한 파라미터 배열(parameterized CommandObject) 초기화
-						objSQLCommand.InsertCommand.Parameters.Add(new System.Data.OleDb.OleDbParameter("filedata", System.Data.OleDb.OleDbType.VarBinary, 0, "filedata"));// 입력할 컬럼의 파라미터 길이
-						objSQLCommand.InsertCommand.Parameters.Add(new System.Data.OleDb.OleDbParameter("filename", System.Data.OleDb.OleDbType.VarWChar, 50, "filename"));
-						objSQLCommand.InsertCommand.Parameters.Add(new System.Data.OleDb.OleDbParameter("filesize", System.Data.OleDb.OleDbType.Integer, 0, System.Data.ParameterDirection.Input, false, ((System.Byte)(10)), ((System.Byte)(0)), "filesize", DataRowVersion.Current, null));				
-						objSQLCommand.MissingSchemaAction = MissingSchemaAction.AddWithKey;// 없는 스키마는 허용한다
+						objDataAdapter.InsertCommand.Parameters.Add(new System.Data.OleDb.OleDbParameter("filedata", System.Data.OleDb.OleDbType.VarBinary, 0, "filedata"));// 입력할 컬럼의 파라미터 길이
+						objDataAdapter.InsertCommand.Parameters.Add(new System.Data.OleDb.OleDbParameter("filename", System.Data.OleDb.OleDbType.VarWChar, 50, "filename"));
+						objDataAdapter.InsertCommand.Parameters.Add(new System.Data.OleDb.OleDbParameter("filesize", System.Data.OleDb.OleDbType.Integer, 0, System.Data.ParameterDirection.Input, false, ((System.Byte)(10)), ((System.Byte)(0)), "filesize", DataRowVersion.Current, null));				
+						objDataAdapter.MissingSchemaAction = MissingSchemaAction.AddWithKey;// 없는 스키마는 허용한다
 						System.Data.DataSet objDataSet = new System.Data.DataSet ();// 새로금 DataSet을 초기화 
-						objSQLCommand.Fill(objDataSet);// DataAdapter에 명령을 채운다
+						objDataAdapter.Fill(objDataSet);// DataAdapter에 명령을 채운다
 						System.Data.DataRow objDataRow = objDataSet.Tables[0].NewRow();// 테이블에 데이터로우(한줄)를 채운다.
 						objDataRow[0] = fileUpload.GetSingleFileElement().FileName;
 						objDataRow[1] = fileUpload.GetSingleFileElement().FileLength; 
@@ -53,14 +53,14 @@ namespace GarbeRexNETSamples.DownloadBlob
 						string strFileid;
 						lock (FileIdLock)
 						{
-							objSQLCommand.Update(objDataSet);// 데이터셋의 내용을 데이터베이스에 저장한다
+							objDataAdapter.Update(objDataSet);// 데이터셋의 내용을 데이터베이스에 저장한다
 							// 데이터 저장이 정상적으로 처리되면 최대고유번호를 가져온다.
 							strSQL = "SELECT MAX(fileid) FROM GARBEREX"; // Database에 저장할 String
-							System.Data.OleDb.OleDbDataAdapter newobjSQLCommand = new System.Data.OleDb.OleDbDataAdapter(strSQL, objOleDbConnection); 
+							System.Data.OleDb.OleDbDataAdapter newobjDataAdapter = new System.Data.OleDb.OleDbDataAdapter(strSQL, objOleDbConnection); 
 							// 데이터셋 채우기 위한 명령 개체(Command Object) 만들기 
 							System.Data.DataSet newobjDataSet = new System.Data.DataSet ();
 							// 새로금 DataSet을 초기화 
-							newobjSQLCommand.Fill(newobjDataSet);// 데이터어댑터 명령을 채운다
+							newobjDataAdapter.Fill(newobjDataSet);// 데이터어댑터 명령을 채운다
 							strFileid = newobjDataSet.Tables[0].Rows[0][0].ToString();//고유번호
 						}
 						Response.Write("<b>Upload successfully !!</b><br><br>");

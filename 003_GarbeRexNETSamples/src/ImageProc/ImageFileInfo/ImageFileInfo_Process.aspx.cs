@@ -25,16 +25,16 @@ namespace GarbeRexNETSamples.ImageProc.ImageFileInfo
 
 				if (fileUpload.GetSingleFileElement().IsImage)
 				{
-					System.Drawing.Image ImageProcessing = GarbeRex.NET.ImageProc.GetImage(fileUpload.GetSingleFileElement().TempFilePath);
+					System.Drawing.Image image = GarbeRex.NET.ImageProc.GetImage(fileUpload.GetSingleFileElement().TempFilePath);
 					Metadata metadata = GarbeRex.NET.ImageProc.GetMetadata(fileUpload.GetSingleFileElement().TempFilePath);
 					Response.Write("<b>Upload successfully !!</b><br><br>");
 
 					Response.Write("<b>Image File Information</b><br>");
-					Response.Write("PixelFormat :" + ImageProcessing.PixelFormat + "<br>");
-					Response.Write("ImageWidth :" + ImageProcessing.Width + "<br>");
-					Response.Write("ImageHeight :" + ImageProcessing.Height + "<br>");
-					Response.Write("HorizontalResolution :" + ImageProcessing.HorizontalResolution + "dpi<br>");
-					Response.Write("VerticalResolution  :" + ImageProcessing.VerticalResolution + "dpi<br>");
+					Response.Write("PixelFormat :" + image.PixelFormat + "<br>");
+					Response.Write("ImageWidth :" + image.Width + "<br>");
+					Response.Write("ImageHeight :" + image.Height + "<br>");
+					Response.Write("HorizontalResolution :" + image.HorizontalResolution + "dpi<br>");
+					Response.Write("VerticalResolution  :" + image.VerticalResolution + "dpi<br>");
 					Response.Write("MDDocumentName :" + Server.HtmlEncode(metadata.GetTagString(ImageMetaDataPropertyTagIds.DocumentName)) + "<br>");
 					Response.Write("MDImageDescription :" + Server.HtmlEncode(metadata.GetTagString(ImageMetaDataPropertyTagIds.ImageDescription)) + "<br>");
 					Response.Write("MDEquipMake :" + Server.HtmlEncode(metadata.GetTagString(ImageMetaDataPropertyTagIds.EquipMake)) + "<br>");
