@@ -93,13 +93,13 @@ namespace GarbeRex.NET
             return ret;
         }
 
-        public static bool IsBoundaryLine(byte[] boudnary, byte[] source, int len)
+        public static bool IsBoundaryLine(byte[] boundary, byte[] source, int len)
         {
-            if(boudnary.Length != len)
+            if(boundary.Length != len)
                 return false;
 
-            for(int i = 0; i < boudnary.Length; i++)
-                if(boudnary[i] != source[i])
+            for(int i = 0; i < boundary.Length; i++)
+                if(boundary[i] != source[i])
                     return false;
 
             return true;

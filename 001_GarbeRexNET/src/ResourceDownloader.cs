@@ -53,7 +53,7 @@ namespace GarbeRex.NET
             response.Cache.SetCacheability(HttpCacheability.NoCache);
             response.Cache.SetRevalidation(HttpCacheRevalidation.AllCaches);
             response.Cache.SetMaxAge(new TimeSpan(0));
-            response.AppendHeader(HEADER_CONTENT_DISPOSITION, CreateContentDiposition(request, response, fileName, inline));
+            response.AppendHeader(HEADER_CONTENT_DISPOSITION, CreateContentDisposition(request, response, fileName, inline));
             response.AppendHeader(HEADER_CONTENT_TRANSFER_ENCODING, "binary");
 
             if (!request.HttpMethod.Equals("head", StringComparison.InvariantCultureIgnoreCase))
@@ -154,7 +154,7 @@ namespace GarbeRex.NET
                 response.Cache.SetMaxAge(new TimeSpan(0));
             }
             
-            response.AppendHeader(HEADER_CONTENT_DISPOSITION, CreateContentDiposition(request, response, fileName, inline));
+            response.AppendHeader(HEADER_CONTENT_DISPOSITION, CreateContentDisposition(request, response, fileName, inline));
             response.AppendHeader(HEADER_CONTENT_TRANSFER_ENCODING, "binary");
 
             DateTime? ifRangeHeader = null;
@@ -284,7 +284,7 @@ namespace GarbeRex.NET
             response.Cache.SetCacheability(HttpCacheability.NoCache);
             response.Cache.SetRevalidation(HttpCacheRevalidation.AllCaches);
             response.Cache.SetMaxAge(new TimeSpan(0));
-            response.AppendHeader(HEADER_CONTENT_DISPOSITION, CreateContentDiposition(request, response, fileName, inline));
+            response.AppendHeader(HEADER_CONTENT_DISPOSITION, CreateContentDisposition(request, response, fileName, inline));
             response.AppendHeader(HEADER_CONTENT_TRANSFER_ENCODING, "binary");
 
             if (!request.HttpMethod.Equals("head", StringComparison.InvariantCultureIgnoreCase))
@@ -320,7 +320,7 @@ namespace GarbeRex.NET
         /// Builds Content-Disposition with both filename and filename*. The name is percent-encoded
         /// in the header encoding, except for Safari, which gets it raw.
         /// </summary>
-        private static string CreateContentDiposition(HttpRequest request, HttpResponse response, string filename, bool inline)
+        private static string CreateContentDisposition(HttpRequest request, HttpResponse response, string filename, bool inline)
         {
             string userAgent = request.UserAgent ?? String.Empty;
             BrowserAgentKinds kind = BrowserAgentKinds.Unknown;
