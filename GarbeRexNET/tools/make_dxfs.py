@@ -5,7 +5,7 @@ Format read by FileSignatureLoader: "DEXTFSIGDATA", 4 version bytes, then one se
 "ES", a big-endian int16 segment length (header included), extension length and UTF-8 extension,
 checked flag, method (1 straight, 2 masked, 3 from the end), big-endian int64 offset, byte count,
 the bytes, and the mask bytes for method 2.
-Run: python3 001_GarbeRexNET/tools/make_dxfs.py
+Run: python3 GarbeRexNET/tools/make_dxfs.py
 """
 import os, struct
 
