@@ -45,7 +45,7 @@ trap stop EXIT
 trap 'exit 0' INT TERM
 
 (cd "$run" && MONO_IOMAP=all exec fastcgi-mono-server4 \
-    /applications=/GarbeRexNETProSamples:"$top/003_GarbeRexNETSamples/src",/GarbeRexNETMvcExample:"$top/002_GarbeRexNETMvc/example" \
+    /applications=/GarbeRexNETProSamples:"$top/003_GarbeRexNETSamples/src",/GarbeRexNETMvcExample:"$top/GarbeRexNETMvc/example" \
     /socket=tcp:127.0.0.1:$FCGI_PORT) &
 pids+=($!)
 nginx -c "$run/nginx/nginx.conf" &

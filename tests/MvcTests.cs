@@ -10,13 +10,13 @@ using Xunit;
 namespace GarbeRexNET.Tests
 {
     /// <summary>
-    /// The MVC adapter through the example site (002_GarbeRexNETMvc/example).
+    /// The MVC adapter through the example site (GarbeRexNETMvc/example).
     /// </summary>
     public class MvcTests
     {
         static SiteHost Start()
         {
-            return SiteHost.Start(site: "002_GarbeRexNETMvc/example", virtualDir: "/GarbeRexNETMvcExample");
+            return SiteHost.Start(site: "GarbeRexNETMvc/example", virtualDir: "/GarbeRexNETMvcExample");
         }
 
         [Fact]
