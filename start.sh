@@ -28,7 +28,7 @@ http {
     fastcgi_temp_path $run/nginx/fastcgi;
     server {
         listen 127.0.0.1:$PORT;
-        root $top/003_GarbeRexNETSamples/src;
+        root $top/GarbeRexNETSamples/src;
         location / {
             include /etc/nginx/fastcgi_params;
             fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
@@ -45,7 +45,7 @@ trap stop EXIT
 trap 'exit 0' INT TERM
 
 (cd "$run" && MONO_IOMAP=all exec fastcgi-mono-server4 \
-    /applications=/GarbeRexNETProSamples:"$top/003_GarbeRexNETSamples/src",/GarbeRexNETMvcExample:"$top/GarbeRexNETMvc/example" \
+    /applications=/GarbeRexNETProSamples:"$top/GarbeRexNETSamples/src",/GarbeRexNETMvcExample:"$top/GarbeRexNETMvc/example" \
     /socket=tcp:127.0.0.1:$FCGI_PORT) &
 pids+=($!)
 nginx -c "$run/nginx/nginx.conf" &

@@ -31,7 +31,7 @@ namespace GarbeRexNET.Tests
         /// attributes of its &lt;garberex.net&gt;&lt;settings/&gt;, and starts it behind the licence
         /// unless <paramref name="licensed"/> is false.
         /// </summary>
-        public static SiteHost Start(string settings = null, bool licensed = true, string site = "003_GarbeRexNETSamples/src", string virtualDir = "/GarbeRexNETProSamples")
+        public static SiteHost Start(string settings = null, bool licensed = true, string site = "GarbeRexNETSamples/src", string virtualDir = "/GarbeRexNETProSamples")
         {
             // The samples write to C:\Temp\, which MONO_IOMAP maps to ./C:/Temp/; the start
             // command creates the same folders.
